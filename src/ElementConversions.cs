@@ -5,7 +5,6 @@ using Element = Revit.Elements.Element;
 
 using Autodesk.DesignScript.Geometry;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Analysis;
 
 using DS = Autodesk.Revit.DB;
 
@@ -15,13 +14,9 @@ using DU = RevitServices.Persistence.DocumentManager;
 using EL = Revit.Elements;
 using G = Autodesk.DesignScript.Geometry;
 
-using RE = Autodesk.Revit.Exceptions;
 using RD = Autodesk.Revit.DB;
 using System.Collections;
-using Autodesk.Revit.DB.Structure;
-using Autodesk.Revit.UI.Events;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.DB.ExtensibleStorage;
 using Revit.GeometryConversion;
 
     /// <summary>

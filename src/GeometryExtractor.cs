@@ -8,7 +8,6 @@ using Autodesk.Revit.DB;
 
 using Autodesk.Revit.UI;
 
-using Autodesk.Revit.UI.Events;
 
 internal static class GeometryExtractor
 {

@@ -397,7 +397,7 @@ internal sealed class ImportGeometryHelpers
     /// <param name="importInstance"></param>
     /// <param name="replacedLayerNames"></param>
     /// <returns></returns>
-    internal static List<string> PopulateListWithImportedLayerNames(ImportInstance importInstance, List<string> replacedLayerNames)
+    internal static List<string> GetLayerNames(ImportInstance importInstance, List<string> replacedLayerNames)
     {
         if (replacedLayerNames == null || replacedLayerNames.Count == 0)
         {
@@ -429,7 +429,7 @@ internal sealed class ImportGeometryHelpers
     /// <param name="category">The category of a Revit.ImportInstance.</param>
     ///<param name="meta">The GraphicStyle of the imported instance.</param>
     /// <returns></returns>
-    internal static Dictionary<string, Autodesk.Revit.DB.GraphicsStyle> RetrieveGraphicStyleCategoryFromLayerName(List<string> layerNames, List<string> replacedLayerNames, Autodesk.Revit.DB.Category category, Autodesk.Revit.DB.GraphicsStyle meta)
+    internal static Dictionary<string, Autodesk.Revit.DB.GraphicsStyle> BuildStyleMap(List<string> layerNames, List<string> replacedLayerNames, Autodesk.Revit.DB.Category category, Autodesk.Revit.DB.GraphicsStyle meta)
     {
         // Object variables
         int iterations;

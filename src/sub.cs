@@ -350,7 +350,7 @@ internal sealed class FilteredElements
 [System.CodeDom.Compiler.GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
 [DebuggerNonUserCode]
 internal sealed class
-Resources2
+Resources
 {
    private static System.Resources.ResourceManager
 resourceManager = null;
@@ -358,30 +358,78 @@ resourceManager = null;
    private static System.Globalization.CultureInfo
 resourceCulture = null;
 
-   internal Resources2()
+   internal Resources()
    {
    }
 
    internal static System.Resources.ResourceManager
 GetResourceManager()
    {
-      if (Resources2.resourceManager == null)
+      if (Resources.resourceManager == null)
       {
-         Resources2.resourceManager = new System.Resources.ResourceManager(ResourceStrings.ResolveString(530480418), typeof(Resources2).Assembly);
+         Resources.resourceManager = new System.Resources.ResourceManager(ResourceStrings.ResolveString(530480418), typeof(Resources).Assembly);
       }
-      return Resources2.resourceManager;
+      return Resources.resourceManager;
    }
 
    internal static System.Globalization.CultureInfo
 GetResourceCulture()
    {
-      return Resources2.resourceCulture;
+      return Resources.resourceCulture;
    }
 
    internal static void
 SetResourceCulture(System.Globalization.CultureInfo culture)
    {
-      Resources2.resourceCulture = culture;
+      Resources.resourceCulture = culture;
+   }
+
+   internal static string SCHEDAVIEW
+   {
+      get
+      {
+         return GetResourceManager().GetString("SCHEDAVIEW", resourceCulture);
+      }
+   }
+
+   internal static string SCHEDAVIEW_CONFLICT
+   {
+      get
+      {
+         return GetResourceManager().GetString("SCHEDAVIEW_CONFLICT", resourceCulture);
+      }
+   }
+
+   internal static string SCHEDA_VIEWS_WARN
+   {
+      get
+      {
+         return GetResourceManager().GetString("SCHEDA_VIEWS_WARN", resourceCulture);
+      }
+   }
+
+   internal static string SCHEDA_VIEW_NOTFOUND
+   {
+      get
+      {
+         return GetResourceManager().GetString("SCHEDA_VIEW_NOTFOUND", resourceCulture);
+      }
+   }
+
+   internal static string SCHEDA_VIEWERR
+   {
+      get
+      {
+         return GetResourceManager().GetString("SCHEDA_VIEWERR", resourceCulture);
+      }
+   }
+
+   internal static string SCHEDA_VIEWERR1
+   {
+      get
+      {
+         return GetResourceManager().GetString("SCHEDA_VIEWERR1", resourceCulture);
+      }
    }
 }
 

@@ -148,7 +148,7 @@ namespace Revit
       // TransactionTaskDone.
       TransactionManager.Instance.EnsureInTransaction(dbDocument);
 
-      List<ViewSheet> v_sheets = ElementConversions.AsListOf(sheets)
+      List<ViewSheet> v_sheets = ElementConversions.ToRDelements(sheets)
         .Cast<ViewSheet>()
         .ToList();
 
