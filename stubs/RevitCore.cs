@@ -456,10 +456,7 @@ namespace Autodesk.Revit.DB
                 OwnerFamily = new Family(this, null) { FamilyCategory = Settings.Categories[BuiltInCategory.OST_GenericModel] };
                 FamilyCreate = new Creation.FamilyItemFactory(this);
             }
-            else
-            {
-                foreach (ViewFamily family in Enum.GetValues(typeof(ViewFamily))) new ViewFamilyType(this, family);
-            }
+            foreach (ViewFamily family in Enum.GetValues(typeof(ViewFamily))) new ViewFamilyType(this, family);
             IsOpen = true;
         }
 

@@ -235,7 +235,10 @@ namespace Autodesk.Revit.DB
 
     public static class GeometryCreationUtilities
     {
-        /// <summary>Extrudes a rectangular profile (the stand-in's solids are boxes; other profiles throw).</summary>
+        /// <summary>
+        /// Extrudes a rectangular profile (the stand-in's solids are boxes; other profiles throw). A
+        /// zero distance gives a flat solid, as a drawing's filled regions come in on import.
+        /// </summary>
         public static Solid CreateExtrusionGeometry(IList<CurveLoop> profileLoops, XYZ extrusionDir, double extrusionDist)
         {
             var points = profileLoops[0].Select(c => c.GetEndPoint(0)).ToList();

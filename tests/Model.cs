@@ -45,5 +45,15 @@ internal static class Model
         return (ImportInstance)document.GetElement(id);
     }
 
+    /// <summary>A flat rectangle solid, as a drawing's filled region comes in.</summary>
+    internal static Solid FlatRegion(double width, double depth)
+    {
+        var corners = new[] { XYZ.Zero, new XYZ(width, 0, 0), new XYZ(width, depth, 0), new XYZ(0, depth, 0) };
+        var loop = CurveLoop.Create(Enumerable.Range(0, 4).Select(i => (Autodesk.Revit.DB.Curve)Line.CreateBound(corners[i], corners[(i + 1) % 4])).ToList());
+        return GeometryCreationUtilities.CreateExtrusionGeometry(new[] { loop }, XYZ.BasisZ, 0);
+    }
+
+    internal static Revit.Elements.Element Wrap(Element element) => Revit.Elements.ElementWrapper.ToDSType(element, true);
+
     internal static List<T> Items<T>(object output) => ((IEnumerable)output).Cast<T>().ToList();
 }
