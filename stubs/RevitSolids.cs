@@ -164,6 +164,7 @@ namespace Autodesk.Revit.DB
         public SolidCurveIntersection IntersectWithCurve(Curve curve, SolidCurveIntersectionOptions options)
         {
             if (!curve.IsBound) throw new ArgumentException("The curve must be bound.");
+            if (Volume < Eps) throw new InvalidOperationException("The solid is not closed.");
             var inside = options.ResultType == SolidCurveIntersectionMode.CurveSegmentsInside;
             double t0 = curve.StartParameter, t1 = curve.EndParameter;
             const int steps = 512;
