@@ -85,8 +85,6 @@ namespace Autodesk.Revit.DB
                 Shape.Add(geometry);
             }
         }
-
-        public void SetLocation(XYZ point) => Location = new LocationPoint(point);
     }
 
     public class Instance : Element
@@ -150,28 +148,56 @@ namespace Autodesk.Revit.DB
             new GeometryElement(new GeometryObject[] { new GeometryInstance(layers, Transform.Identity) });
     }
 
+    public class RevitLinkOptions
+    {
+        public RevitLinkOptions(bool relative) { }
+    }
+
+    public class LinkLoadResult
+    {
+        internal LinkLoadResult(ElementId id) { ElementId = id; }
+        public ElementId ElementId { get; }
+    }
+
+    /// <summary>The type of a Revit link: the model saved under its path, opened as a linked document.</summary>
+    public class RevitLinkType : ElementType
+    {
+        private RevitLinkType(Document document, Document linkDocument)
+            : base(document, document.Settings.Categories[BuiltInCategory.OST_RvtLinks], linkDocument.Title + ".rvt")
+        {
+            LinkDocument = linkDocument;
+            linkDocument.IsLinked = true;
+        }
+
+        internal Document LinkDocument { get; }
+
+        public static LinkLoadResult Create(Document document, ModelPath path, RevitLinkOptions options) =>
+            new LinkLoadResult(new RevitLinkType(document, document.Application.OpenDocumentFile(path, new OpenOptions())).Id);
+    }
+
     /// <summary>An instance of a linked Revit model, placed by its total transform.</summary>
     public class RevitLinkInstance : Instance
     {
-        private readonly Document linkDocument;
-        private readonly Transform transform;
+        private readonly RevitLinkType type;
 
-        private RevitLinkInstance(Document document, Document linkDocument, Transform transform)
+        private RevitLinkInstance(Document document, RevitLinkType type)
             : base(document, document.Settings.Categories[BuiltInCategory.OST_RvtLinks])
         {
-            this.linkDocument = linkDocument;
-            this.transform = transform;
-            linkDocument.IsLinked = true;
-            Name = linkDocument.Title + ".rvt : " + Id.IntegerValue;
+            this.type = type;
+            SetTypeId(type.Id);
+            Name = type.Name + " : " + Id.IntegerValue;
         }
 
-        /// <summary>Places the model saved under the link type's path; the stand-in takes the document itself.</summary>
-        public static RevitLinkInstance Create(Document document, Document linkDocument, Transform totalTransform) =>
-            new RevitLinkInstance(document, linkDocument, totalTransform);
+        internal Transform Placement { get; set; } = Transform.Identity;
 
-        public Document GetLinkDocument() => linkDocument;
-        public override Transform GetTotalTransform() => new Transform(transform);
+        /// <summary>Places the link at the host's origin; ElementTransformUtils moves and rotates it.</summary>
+        public static RevitLinkInstance Create(Document document, ElementId revitLinkTypeId) =>
+            new RevitLinkInstance(document, (RevitLinkType)document.GetElement(revitLinkTypeId));
+
+        public Document GetLinkDocument() => type.LinkDocument;
+        public override Transform GetTotalTransform() => new Transform(Placement);
     }
+
 }
 
 namespace Autodesk.Revit.DB.Structure

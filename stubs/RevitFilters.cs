@@ -125,7 +125,12 @@ namespace Autodesk.Revit.DB
     public class ElementIntersectsSolidFilter : ElementIntersectsFilter
     {
         private readonly Solid solid;
-        public ElementIntersectsSolidFilter(Solid solid) { this.solid = solid; }
+        /// <summary>A solid with no volume is not closed, and is refused.</summary>
+        public ElementIntersectsSolidFilter(Solid solid)
+        {
+            if (solid.Volume <= 0) throw new ArgumentException("The solid is not closed.");
+            this.solid = solid;
+        }
         public override bool PassesFilter(Element element) => Overlap(new[] { solid }, element);
     }
 }

@@ -229,7 +229,7 @@ namespace Autodesk.Revit.DB
 
     public class CopyPasteOptions { }
 
-    public static class ElementTransformUtils
+    public static partial class ElementTransformUtils
     {
         /// <summary>Copies view-owned elements into the destination view.</summary>
         public static ICollection<ElementId> CopyElements(View sourceView, ICollection<ElementId> elementsToCopy, View destinationView,
@@ -243,6 +243,23 @@ namespace Autodesk.Revit.DB
                 copies.Add(copy.Id);
             }
             return copies;
+        }
+    }
+
+    public static partial class ElementTransformUtils
+    {
+        /// <summary>Moves a link instance (the stand-in moves those only).</summary>
+        public static void MoveElement(Document document, ElementId elementId, XYZ translation) =>
+            Place(document, elementId, Transform.CreateTranslation(translation));
+
+        /// <summary>Rotates a link instance about the axis (the stand-in rotates those only).</summary>
+        public static void RotateElement(Document document, ElementId elementId, Line axis, double angle) =>
+            Place(document, elementId, Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin));
+
+        private static void Place(Document document, ElementId elementId, Transform motion)
+        {
+            if (!(document.GetElement(elementId) is RevitLinkInstance link)) throw new NotSupportedException("The stand-in moves link instances only.");
+            link.Placement = motion.Multiply(link.Placement);
         }
     }
 
