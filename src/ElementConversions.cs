@@ -125,7 +125,8 @@ using Revit.GeometryConversion;
 
         }
         /// <summary>
-        /// A string input is matched against the description parameter of drafting views. Any other
+        /// A string input is matched against the description parameter of schedule and panel schedule
+        /// views. Any other
         /// input is treated as a wrapped element and only schedule or panel schedule views are
         /// accepted.
         /// </summary>
@@ -137,7 +138,7 @@ using Revit.GeometryConversion;
             var viewsDrafting = new FilteredElementCollector(doc)
                 .OfClass(typeof(View))
                 .Cast<View>()
-                .Where(x => x.ViewType == ViewType.DraftingView)
+                .Where(x => x.ViewType == ViewType.Schedule || x.ViewType == ViewType.PanelSchedule)
                 .ToList();
 
             if (input.GetType() == typeof(string))
@@ -151,7 +152,7 @@ using Revit.GeometryConversion;
                     if (draftingView.get_Parameter(BuiltInParameter.VIEW_DESCRIPTION).AsString() == val)
                     {                     
                         var type = draftingView.ViewType;
-                        // Keyed by view type, so when several drafting views share the description
+                        // Keyed by view type, so when several views of one type share the description
                         // the last one found replaces the earlier ones.
                         viewDictionary[type] = draftingView;                       
                     }                   
