@@ -84,8 +84,6 @@ namespace Autodesk.DesignScript.Geometry
         public double Y { get; }
         public double Z { get; }
         public static Point ByCoordinates(double x, double y, double z = 0) => new Point(x, y, z);
-        public double DistanceTo(Point other) =>
-            Math.Sqrt((X - other.X) * (X - other.X) + (Y - other.Y) * (Y - other.Y) + (Z - other.Z) * (Z - other.Z));
         public override string ToString() => $"Point(X = {X:0.000}, Y = {Y:0.000}, Z = {Z:0.000})";
     }
 
@@ -147,7 +145,7 @@ namespace Autodesk.DesignScript.Geometry
         public static Arc ByCenterPointRadiusAngle(Point centerPoint, double radius, double startAngle, double endAngle, Vector normal) =>
             new Arc(centerPoint, radius, startAngle, endAngle - startAngle, normal);
         /// <summary>The arc's X direction: world X projected on its plane (world Y for a vertical normal along X).</summary>
-        public Vector XAxis
+        internal Vector XAxis
         {
             get
             {
@@ -225,11 +223,10 @@ namespace Autodesk.DesignScript.Geometry
         public CoordinateSystem ContextCoordinateSystem { get; }
         internal double[] LocalMin { get; }
         internal double[] LocalMax { get; }
-        public double Volume => (LocalMax[0] - LocalMin[0]) * (LocalMax[1] - LocalMin[1]) * (LocalMax[2] - LocalMin[2]);
         public Point Centroid() => ContextCoordinateSystem.Apply((LocalMin[0] + LocalMax[0]) / 2,
             (LocalMin[1] + LocalMax[1]) / 2, (LocalMin[2] + LocalMax[2]) / 2);
         /// <summary>Makes a box solid of the given local extents; used by the geometry conversions.</summary>
-        public static Solid ByCoordinateSystemExtents(CoordinateSystem cs, double[] min, double[] max) => new Solid(cs, min, max);
+        internal static Solid ByCoordinateSystemExtents(CoordinateSystem cs, double[] min, double[] max) => new Solid(cs, min, max);
     }
 
     public class Cuboid : Solid
@@ -237,8 +234,6 @@ namespace Autodesk.DesignScript.Geometry
         private Cuboid(CoordinateSystem cs, double[] min, double[] max) : base(cs, min, max) { }
         public static Cuboid ByCorners(Point lowPoint, Point highPoint) => new Cuboid(CoordinateSystem.Identity(),
             new[] { lowPoint.X, lowPoint.Y, lowPoint.Z }, new[] { highPoint.X, highPoint.Y, highPoint.Z });
-        public static Cuboid ByLengths(CoordinateSystem coordinateSystem, double width, double length, double height) =>
-            new Cuboid(coordinateSystem, new[] { -width / 2, -length / 2, -height / 2 }, new[] { width / 2, length / 2, height / 2 });
     }
 
     /// <summary>A planar four-sided surface.</summary>

@@ -40,10 +40,9 @@ namespace Autodesk.Revit.DB
         OST_TitleBlocks = -2000280, OST_Viewports = -2000510, OST_IOSDetailGroups = -2000095,
         OST_Dimensions = -2000260, OST_GenericAnnotation = -2000150, OST_TextNotes = -2000300,
         OST_Schedules = -2000573, OST_ScheduleGraphics = -2000570, OST_PanelScheduleGraphics = -2151025,
-        OST_GenericModel = -2000151, OST_Walls = -2000011, OST_Floors = -2000032, OST_Furniture = -2000080,
-        OST_Levels = -2000240, OST_SketchLines = -2000045, OST_GraphicsStyles = -2000600,
-        OST_RvtLinks = -2001352, OST_ElectricalEquipment = -2001040, OST_DetailComponents = -2002000,
-        OST_ImportObjectStyles = -2000350,
+        OST_GenericModel = -2000151, OST_Furniture = -2000080,
+        OST_Levels = -2000240, OST_GraphicsStyles = -2000600,
+        OST_RvtLinks = -2001352,
     }
 
     public enum BuiltInParameter
@@ -51,13 +50,12 @@ namespace Autodesk.Revit.DB
         INVALID = -1, IMPORT_SYMBOL_NAME, SKETCH_PLANE_PARAM, VIEW_NAME, VIEW_DESCRIPTION, VIEW_DEPENDENCY,
         VIEW_TYPE_SCHEDULES, SHEET_NUMBER, SHEET_NAME, VIEWPORT_ATTR_SHOW_LABEL,
         VIEWPORT_ATTR_SHOW_EXTENSION_LINE, VIEWPORT_ATTR_ORIENTATION_ON_SHEET, ELEM_FAMILY_AND_TYPE_PARAM,
-        ALL_MODEL_MARK, ALL_MODEL_INSTANCE_COMMENTS,
     }
 
-    public enum CategoryType { Invalid, Model, Annotation, Internal, AnalyticalModel }
+    public enum CategoryType { Invalid, Model, Annotation }
     public enum GraphicsStyleType { Projection, Cut }
-    public enum FamilyPlacementType { Invalid, OneLevelBased, OneLevelBasedHosted, TwoLevelsBased, ViewBased, WorkPlaneBased, CurveBased, CurveBasedDetail, CurveDrivenStructural, Adaptive }
-    public enum LinkedFileStatus { Invalid, Loaded, NotFound, Unloaded, LocallyUnloaded }
+    public enum FamilyPlacementType { Invalid, OneLevelBased, ViewBased, WorkPlaneBased, Adaptive }
+    public enum LinkedFileStatus { Invalid, Loaded, NotFound }
     public enum UnitType { UT_Length }
     public enum DisplayUnitType { DUT_DECIMAL_FEET, DUT_DECIMAL_INCHES, DUT_METERS, DUT_CENTIMETERS, DUT_MILLIMETERS }
 
@@ -115,20 +113,19 @@ namespace Autodesk.Revit.DB
     public class Parameter
     {
         private readonly Element owner;
-        internal Parameter(Element owner, BuiltInParameter id) { this.owner = owner; Definition = id; }
-        public BuiltInParameter Definition { get; }
-        public string AsString() => owner.Values[Definition] as string ?? owner.Values[Definition]?.ToString();
-        public int AsInteger() => owner.Values[Definition] is int i ? i : 0;
-        public ElementId AsElementId() => owner.Values[Definition] as ElementId ?? ElementId.InvalidElementId;
-        public bool Set(string value) { owner.SetValue(Definition, value); return true; }
-        public bool Set(int value) { owner.SetValue(Definition, value); return true; }
-        public bool Set(ElementId value) { owner.SetValue(Definition, value); return true; }
+        private readonly BuiltInParameter id;
+        internal Parameter(Element owner, BuiltInParameter id) { this.owner = owner; this.id = id; }
+        public string AsString() => owner.Values[id] as string ?? owner.Values[id]?.ToString();
+        public int AsInteger() => owner.Values[id] is int i ? i : 0;
+        public ElementId AsElementId() => owner.Values[id] as ElementId ?? ElementId.InvalidElementId;
+        public bool Set(string value) { owner.SetValue(id, value); return true; }
+        public bool Set(int value) { owner.SetValue(id, value); return true; }
+        public bool Set(ElementId value) { owner.SetValue(id, value); return true; }
     }
 
     public class Options
     {
         public bool ComputeReferences { get; set; }
-        public View View { get; set; }
     }
 
     public abstract class Location { }
@@ -169,7 +166,6 @@ namespace Autodesk.Revit.DB
         public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
         public WorksetId WorksetId { get; internal set; } = WorksetId.InvalidWorksetId;
         public virtual Location Location { get; internal set; }
-        public bool IsValidObject => Document.GetElement(Id) == this;
         public ElementId GetTypeId() => typeId;
         internal void SetTypeId(ElementId id) => typeId = id;
 
@@ -351,7 +347,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly FormatOptions length = new FormatOptions();
         public FormatOptions GetFormatOptions(UnitType unitType) => length;
-        public void SetFormatOptions(UnitType unitType, FormatOptions options) => length.DisplayUnits = options.DisplayUnits;
     }
 
     public static class UnitUtils
@@ -367,9 +362,6 @@ namespace Autodesk.Revit.DB
                 default: return value;
             }
         }
-
-        public static double ConvertToInternalUnits(double value, DisplayUnitType displayUnit) =>
-            value / ConvertFromInternalUnits(1.0, displayUnit);
     }
 
     public class Family : Element
@@ -424,7 +416,6 @@ namespace Autodesk.Revit.DB
     public static class ModelPathUtils
     {
         public static string ConvertModelPathToUserVisiblePath(ModelPath path) => path.Path;
-        public static ModelPath ConvertUserVisiblePathToModelPath(string path) => new ModelPath(path);
     }
 
     public class OpenOptions { }
@@ -496,7 +487,6 @@ namespace Autodesk.Revit.DB
         public string Title => System.IO.Path.GetFileNameWithoutExtension(PathName);
         public View ActiveView { get; set; }
         public Units GetUnits() => units;
-        public void SetUnits(Units newUnits) => units.SetFormatOptions(UnitType.UT_Length, newUnits.GetFormatOptions(UnitType.UT_Length));
 
         public Element GetElement(ElementId id) =>
             id != null && elements.TryGetValue(id.IntegerValue, out var element) ? element : null;
@@ -508,8 +498,6 @@ namespace Autodesk.Revit.DB
                 if (elements.Remove(id.IntegerValue)) deleted.Add(id);
             return deleted;
         }
-
-        public ICollection<ElementId> Delete(ElementId elementId) => Delete(new List<ElementId> { elementId });
 
         public void Regenerate() { }
 

@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public enum SetComparisonResult { LeftEmpty = 2, RightEmpty = 4, Superset = 8, Subset = 16, Equal = 32, Disjoint = 64, Overlap = 128 }
+    public enum SetComparisonResult { Superset = 8, Subset = 16, Equal = 32, Disjoint = 64, Overlap = 128 }
 
     public abstract class GeometryObject : IDisposable
     {
@@ -138,7 +138,6 @@ namespace Autodesk.Revit.DB
         }
 
         public virtual double Length => Pairs(Tessellate()).Sum(p => p.Item1.DistanceTo(p.Item2));
-        public virtual double ApproximateLength => Length;
 
         public IList<XYZ> Tessellate()
         {
@@ -154,8 +153,6 @@ namespace Autodesk.Revit.DB
         /// <summary>The distance from a point to the curve.</summary>
         internal virtual double DistanceTo(XYZ point) =>
             Pairs(Tessellate()).Min(p => SegmentDistance(point, p.Item1, p.Item2));
-
-        public double Distance(XYZ point) => DistanceTo(point);
 
         /// <summary>
         /// Equal when both trace the same path (either direction); Subset or Superset when one
@@ -249,8 +246,6 @@ namespace Autodesk.Revit.DB
             if (length < 1.0 / 256.0) throw new ArgumentException("The curve is too short.");
             return new Line(endpoint1, endpoint2.Subtract(endpoint1).Normalize(), 0, length, true);
         }
-
-        public static Line CreateUnbound(XYZ origin, XYZ direction) => new Line(origin, direction.Normalize(), 0, 1, false);
 
         public XYZ Origin => IsBound ? At(StartParameter) : origin;
         public XYZ Direction => direction;
@@ -511,7 +506,6 @@ namespace Autodesk.Revit.DB
         }
 
         public static NurbSpline CreateCurve(int degree, IList<double> knots, IList<XYZ> controlPoints) => new NurbSpline(controlPoints, degree);
-        public static NurbSpline CreateCurve(IList<XYZ> controlPoints, IList<double> weights) => new NurbSpline(controlPoints, 3);
 
         /// <summary>A degree-1 spline through the Hermite spline's tessellation.</summary>
         public static NurbSpline Create(HermiteSpline hermiteSpline)
@@ -554,7 +548,6 @@ namespace Autodesk.Revit.DB
         private readonly List<XYZ> points;
         private HermiteSpline(IList<XYZ> points) : base(0, 1, true) { this.points = points.ToList(); }
         public static HermiteSpline Create(IList<XYZ> controlPoints, bool periodic) => new HermiteSpline(controlPoints);
-        public IList<XYZ> ControlPoints => points.ToList();
         internal override double UnboundStart => 0;
         internal override double UnboundEnd => 1;
 

@@ -30,11 +30,8 @@ namespace Autodesk.Revit.DB
         public FilteredElementCollector OfCategory(BuiltInCategory category) => OfCategoryId(new ElementId(category));
         public FilteredElementCollector OfCategoryId(ElementId categoryId) => Where(e => e.Category != null && e.Category.Id == categoryId);
         public FilteredElementCollector WhereElementIsNotElementType() => Where(e => !(e is ElementType));
-        public FilteredElementCollector WhereElementIsElementType() => Where(e => e is ElementType);
-        public FilteredElementCollector WherePasses(ElementFilter filter) => Where(filter.PassesFilter);
         public IList<Element> ToElements() => elements.ToList();
         public ICollection<ElementId> ToElementIds() => elements.Select(e => e.Id).ToList();
-        public Element FirstElement() => elements.FirstOrDefault();
         public int GetElementCount() => elements.Count();
         public IEnumerator<Element> GetEnumerator() => elements.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -49,7 +46,6 @@ namespace Autodesk.Revit.DB
     public abstract class ElementFilter : IDisposable
     {
         public abstract bool PassesFilter(Element element);
-        public bool PassesFilter(Document document, ElementId id) => PassesFilter(document.GetElement(id));
         public void Dispose() { }
 
         /// <summary>The element's solids, its instances' included.</summary>
@@ -78,7 +74,6 @@ namespace Autodesk.Revit.DB
     public class BoundingBoxIsInsideFilter : BoundingBoxFilter
     {
         public BoundingBoxIsInsideFilter(Outline outline, double tolerance) : base(outline, tolerance) { }
-        public BoundingBoxIsInsideFilter(Outline outline) : this(outline, 0) { }
 
         public override bool PassesFilter(Element element)
         {
@@ -91,7 +86,6 @@ namespace Autodesk.Revit.DB
     public class BoundingBoxIntersectsFilter : BoundingBoxFilter
     {
         public BoundingBoxIntersectsFilter(Outline outline, double tolerance) : base(outline, tolerance) { }
-        public BoundingBoxIntersectsFilter(Outline outline) : this(outline, 0) { }
 
         public override bool PassesFilter(Element element)
         {

@@ -30,15 +30,8 @@ namespace Autodesk.Revit.DB
         public double DistanceTo(XYZ o) => Subtract(o).GetLength();
         public bool IsAlmostEqualTo(XYZ o) => IsAlmostEqualTo(o, 1e-9);
         public bool IsAlmostEqualTo(XYZ o, double tolerance) => DistanceTo(o) <= tolerance;
-        public bool IsZeroLength() => GetLength() < 1e-9;
         /// <summary>The angle between the two vectors, 0 to pi.</summary>
         public double AngleTo(XYZ o) => Math.Acos(Math.Max(-1, Math.Min(1, Normalize().DotProduct(o.Normalize()))));
-        public static XYZ operator +(XYZ a, XYZ b) => a.Add(b);
-        public static XYZ operator -(XYZ a, XYZ b) => a.Subtract(b);
-        public static XYZ operator -(XYZ a) => a.Negate();
-        public static XYZ operator *(XYZ a, double f) => a.Multiply(f);
-        public static XYZ operator *(double f, XYZ a) => a.Multiply(f);
-        public static XYZ operator /(XYZ a, double f) => a.Divide(f);
         public override string ToString() => $"({X:0.000000000}, {Y:0.000000000}, {Z:0.000000000})";
     }
 
@@ -136,7 +129,6 @@ namespace Autodesk.Revit.DB
         public XYZ MinimumPoint { get; set; }
         public XYZ MaximumPoint { get; set; }
         public double GetDiagonalLength() => MinimumPoint.DistanceTo(MaximumPoint);
-        public bool IsEmpty => MinimumPoint.X > MaximumPoint.X || MinimumPoint.Y > MaximumPoint.Y || MinimumPoint.Z > MaximumPoint.Z;
         public void Dispose() { }
     }
 
@@ -144,7 +136,6 @@ namespace Autodesk.Revit.DB
     {
         public XYZ Min { get; set; }
         public XYZ Max { get; set; }
-        public Transform Transform { get; set; } = Transform.Identity;
         public void Dispose() { }
     }
 }

@@ -18,8 +18,6 @@ namespace Revit.Elements
         public DB.ElementId InternalElementId { get; protected set; }
         public string InternalUniqueId { get; protected set; }
         public int Id => InternalElement.Id.IntegerValue;
-        public string UniqueId => InternalElement.UniqueId;
-        public string Name => InternalElement.Name;
         public override string ToString() => InternalElement.GetType().Name + "(Id = " + Id + ")";
     }
 
@@ -79,7 +77,6 @@ namespace Revit.Elements.Views
     {
         internal Sheet(DB.ViewSheet sheet) : base(sheet) { }
         public string SheetNumber => ((DB.ViewSheet)InternalElement).SheetNumber;
-        public string SheetName => InternalElement.Name;
     }
 }
 

@@ -18,7 +18,6 @@ namespace Autodesk.Revit.DB
         public ElementId ElementId { get; }
         internal int Index { get; }
         internal RevitLinkInstance LinkedInstance { get; }
-        public ElementId LinkedElementId => LinkedInstance == null ? ElementId.InvalidElementId : ElementId;
         public Reference CreateLinkReference(RevitLinkInstance linkInstance) => new Reference(ElementId, Index, linkInstance);
     }
 
@@ -31,9 +30,6 @@ namespace Autodesk.Revit.DB
     {
         internal PlanarFace(XYZ[] corners) { Corners = corners; }
         internal XYZ[] Corners { get; }
-        public XYZ Origin => Corners[0];
-        public XYZ FaceNormal => Corners[1].Subtract(Corners[0]).CrossProduct(Corners[3].Subtract(Corners[0])).Normalize();
-        public double Area => Corners[1].Subtract(Corners[0]).CrossProduct(Corners[3].Subtract(Corners[0])).GetLength();
         internal override GeometryObject Transformed(Transform transform) =>
             new PlanarFace(Corners.Select(transform.OfPoint).ToArray()) { Reference = Reference };
     }
@@ -52,7 +48,6 @@ namespace Autodesk.Revit.DB
         private readonly List<Face> faces;
         internal FaceArray(IEnumerable<Face> faces) { this.faces = faces.ToList(); }
         public int Size => faces.Count;
-        public bool IsEmpty => faces.Count == 0;
         public Face get_Item(int index) => faces[index];
         public IEnumerator<Face> GetEnumerator() => faces.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -63,8 +58,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Edge> edges;
         internal EdgeArray(IEnumerable<Edge> edges) { this.edges = edges.ToList(); }
-        public int Size => edges.Count;
-        public Edge get_Item(int index) => edges[index];
         public IEnumerator<Edge> GetEnumerator() => edges.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -102,7 +95,6 @@ namespace Autodesk.Revit.DB
 
         private XYZ Extent => Max.Subtract(Min);
         public double Volume => Math.Abs(Extent.X * Extent.Y * Extent.Z);
-        public double SurfaceArea => 2 * (Extent.X * Extent.Y + Extent.Y * Extent.Z + Extent.X * Extent.Z);
         public XYZ ComputeCentroid() => Frame.OfPoint(Min.Add(Max).Multiply(0.5));
 
         private XYZ Local(int i) => new XYZ((i & 1) == 0 ? Min.X : Max.X, (i & 2) == 0 ? Min.Y : Max.Y, (i & 4) == 0 ? Min.Z : Max.Z);

@@ -9,14 +9,13 @@ namespace Autodesk.Revit.DB
 {
     public enum ViewType
     {
-        Undefined, FloorPlan, CeilingPlan, Elevation, ThreeD, Schedule, DrawingSheet, ProjectBrowser, Report,
-        DraftingView, Legend, EngineeringPlan, AreaPlan, Section, Detail, CostReport, LoadsReport,
-        PresureLossReport, ColumnSchedule, PanelSchedule, Walkthrough, Rendering, SystemBrowser, Internal,
+        Undefined, FloorPlan, CeilingPlan, Elevation, ThreeD, Schedule, DrawingSheet, DraftingView, Legend,
+        EngineeringPlan, AreaPlan, Section, Detail, PanelSchedule, Rendering,
     }
 
     public enum ViewFamily { FloorPlan, CeilingPlan, AreaPlan, StructuralPlan, Drafting, Legend, Section, Elevation, Detail, ThreeDimensional }
     public enum ViewDuplicateOption { Duplicate, AsDependent, WithDetailing }
-    public enum SectionType { None = -1, Header, Body, Footer, Summary }
+    public enum SectionType { Header, Body, Footer }
     public enum ScheduleFieldType { Instance, ElementType }
 
     public class ViewFamilyType : ElementType
@@ -46,7 +45,6 @@ namespace Autodesk.Revit.DB
         public override string Name { get => ViewName; set => SetValue(BuiltInParameter.VIEW_NAME, value); }
         public SketchPlane SketchPlane { get; set; }
         public ElementId AssociatedAssemblyInstanceId { get; internal set; } = ElementId.InvalidElementId;
-        public bool IsTemplate => false;
         public ElementId GetPrimaryViewId() => primaryViewId;
         public void HideElements(ICollection<ElementId> ids) { foreach (var id in ids) hidden.Add(id); }
         public void UnhideElements(ICollection<ElementId> ids) { foreach (var id in ids) hidden.Remove(id); }
@@ -208,9 +206,7 @@ namespace Autodesk.Revit.DB
         }
 
         public ElementId ViewId { get; }
-        public ElementId SheetId => OwnerViewId;
         public XYZ GetBoxCenter() => boxCenter;
-        public void SetBoxCenter(XYZ point) => boxCenter = point;
 
         /// <summary>False for sheets, schedules and views already on a sheet; legends may go on many sheets.</summary>
         public static bool CanAddViewToSheet(Document document, ElementId viewSheetId, ElementId viewId)
@@ -300,7 +296,6 @@ namespace Autodesk.Revit.DB
         private readonly BuiltInParameter parameter;
         internal ScheduleField(BuiltInParameter parameter) { this.parameter = parameter; }
         internal BuiltInParameter Parameter => parameter;
-        public ElementId ParameterId => new ElementId((int)parameter);
 
         public string GetName()
         {
@@ -309,8 +304,6 @@ namespace Autodesk.Revit.DB
                 case BuiltInParameter.SHEET_NUMBER: return "Sheet Number";
                 case BuiltInParameter.SHEET_NAME: return "Sheet Name";
                 case BuiltInParameter.VIEW_NAME: return "View Name";
-                case BuiltInParameter.ALL_MODEL_MARK: return "Mark";
-                case BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS: return "Comments";
                 default: return parameter.ToString();
             }
         }
