@@ -298,7 +298,7 @@ namespace Autodesk.Revit.DB
                     annotation ? CategoryType.Annotation : CategoryType.Model, null);
             }
             // A new project's own line styles.
-            var weight = 1;
+            var weight = -1;
             foreach (var name in new[] { "Thin Lines", "Medium Lines", "Wide Lines" })
                 NewSubcategory(builtIn[BuiltInCategory.OST_Lines], name).SetLineWeight(weight += 2, GraphicsStyleType.Projection);
         }
