@@ -148,6 +148,13 @@ namespace Autodesk.Revit.DB
 
         public Curve Clone() { var copy = Copy(); copy.GraphicsStyleId = GraphicsStyleId; return copy; }
 
+        /// <summary>The unbound copy given, bound as this curve is.</summary>
+        internal Curve Bounded(Curve copy)
+        {
+            if (IsBound) copy.MakeBound(StartParameter, EndParameter);
+            return copy;
+        }
+
         public Curve CreateTransformed(Transform transform) => (Curve)Transformed(transform);
 
         /// <summary>The distance from a point to the curve.</summary>
@@ -259,12 +266,6 @@ namespace Autodesk.Revit.DB
         internal override Curve TransformedCurve(Transform transform) =>
             Bounded(new Line(transform.OfPoint(origin), transform.OfVector(direction), 0, 1, false));
 
-        internal Curve Bounded(Curve copy)
-        {
-            if (IsBound) copy.MakeBound(StartParameter, EndParameter);
-            return copy;
-        }
-
         internal double ParameterOf(XYZ point) => point.Subtract(origin).DotProduct(direction);
 
         internal override double DistanceTo(XYZ point)
@@ -350,12 +351,6 @@ namespace Autodesk.Revit.DB
 
         internal override Curve TransformedCurve(Transform transform) =>
             Bounded(new Arc(transform.OfPoint(center), radius, transform.OfVector(xAxis), transform.OfVector(yAxis), 0, 1, false));
-
-        private Curve Bounded(Curve copy)
-        {
-            if (IsBound) copy.MakeBound(StartParameter, EndParameter);
-            return copy;
-        }
 
         /// <summary>The angle of a point's projection, 0 to 2 pi.</summary>
         internal double AngleOf(XYZ point)
@@ -469,19 +464,10 @@ namespace Autodesk.Revit.DB
         internal override double UnboundStart => 0;
         internal override double UnboundEnd => 2 * Math.PI;
 
-        internal override Curve Copy()
-        {
-            var copy = new Ellipse(center, radiusX, radiusY, xAxis, yAxis, 0, 1, false);
-            if (IsBound) copy.MakeBound(StartParameter, EndParameter);
-            return copy;
-        }
+        internal override Curve Copy() => Bounded(new Ellipse(center, radiusX, radiusY, xAxis, yAxis, 0, 1, false));
 
-        internal override Curve TransformedCurve(Transform transform)
-        {
-            var copy = new Ellipse(transform.OfPoint(center), radiusX, radiusY, transform.OfVector(xAxis), transform.OfVector(yAxis), 0, 1, false);
-            if (IsBound) copy.MakeBound(StartParameter, EndParameter);
-            return copy;
-        }
+        internal override Curve TransformedCurve(Transform transform) => Bounded(new Ellipse(transform.OfPoint(center), radiusX, radiusY,
+            transform.OfVector(xAxis), transform.OfVector(yAxis), 0, 1, false));
 
         internal override bool SameConic(Curve other) =>
             other is Ellipse e && e.center.IsAlmostEqualTo(center, Tolerance) && Math.Abs(e.radiusX - radiusX) < Tolerance

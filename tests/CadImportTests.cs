@@ -15,7 +15,7 @@ public class CadImportTests
             Arc.Create(new XYZ(5, 0, 0), new XYZ(0, 5, 0), new XYZ(5 * Math.Cos(Math.PI / 4), 5 * Math.Sin(Math.PI / 4), 0)) } },
         { "EMPTY", new List<GeometryObject>() },
         { "FURNITURE", new List<GeometryObject> { PolyLine.Create(new[] { XYZ.Zero, new XYZ(4, 0, 0), new XYZ(4, 0.001, 0), new XYZ(4, 3, 0) }) } },
-        { "HATCH", new List<GeometryObject> { FlatRegion(2, 1) } },
+        { "HATCH", new List<GeometryObject> { BoxSolid(XYZ.Zero, new XYZ(2, 1, 0)) } },
         { "SPLINE", new List<GeometryObject> { HermiteSpline.Create(new[] { XYZ.Zero, new XYZ(1, 1, 0), new XYZ(2, 0, 0) }, false) } },
     };
 

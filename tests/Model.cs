@@ -45,12 +45,12 @@ internal static class Model
         return (ImportInstance)document.GetElement(id);
     }
 
-    /// <summary>A flat rectangle solid, as a drawing's filled region comes in.</summary>
-    internal static Solid FlatRegion(double width, double depth)
+    /// <summary>An axis-aligned box solid, extruded up from its base rectangle; a flat one when min and max share Z.</summary>
+    internal static Solid BoxSolid(XYZ min, XYZ max)
     {
-        var corners = new[] { XYZ.Zero, new XYZ(width, 0, 0), new XYZ(width, depth, 0), new XYZ(0, depth, 0) };
+        var corners = new[] { min, new XYZ(max.X, min.Y, min.Z), new XYZ(max.X, max.Y, min.Z), new XYZ(min.X, max.Y, min.Z) };
         var loop = CurveLoop.Create(Enumerable.Range(0, 4).Select(i => (Autodesk.Revit.DB.Curve)Line.CreateBound(corners[i], corners[(i + 1) % 4])).ToList());
-        return GeometryCreationUtilities.CreateExtrusionGeometry(new[] { loop }, XYZ.BasisZ, 0);
+        return GeometryCreationUtilities.CreateExtrusionGeometry(new[] { loop }, XYZ.BasisZ, max.Z - min.Z);
     }
 
     internal static Revit.Elements.Element Wrap(Element element) => Revit.Elements.ElementWrapper.ToDSType(element, true);

@@ -46,10 +46,8 @@ public class SpatialTests
 
     private static Element Box(Document document, XYZ min, XYZ max)
     {
-        var corners = new[] { min, new XYZ(max.X, min.Y, min.Z), new XYZ(max.X, max.Y, min.Z), new XYZ(min.X, max.Y, min.Z) };
-        var loop = CurveLoop.Create(Enumerable.Range(0, 4).Select(i => (Autodesk.Revit.DB.Curve)Line.CreateBound(corners[i], corners[(i + 1) % 4])).ToList());
         var shape = DirectShape.CreateElement(document, new ElementId(BuiltInCategory.OST_GenericModel));
-        shape.SetShape(new GeometryObject[] { GeometryCreationUtilities.CreateExtrusionGeometry(new[] { loop }, XYZ.BasisZ, max.Z - min.Z) });
+        shape.SetShape(new GeometryObject[] { BoxSolid(min, max) });
         return shape;
     }
 
