@@ -1,5 +1,5 @@
 // Stand-in for Revit's API (Autodesk.Revit.DB and Autodesk.Revit.ApplicationServices), which
-// can't be had here: documents, elements, ids, parameters, categories and maths. Plain: no
+// can't be had here: documents, elements, ids, parameters, categories and units. Plain: no
 // transactions, no undo, no file formats; lengths in feet. Written from the library's callers.
 using System;
 using System.Collections;

@@ -1,6 +1,6 @@
-// Stand-in for Revit's API (Autodesk.Revit.DB), which can't be had here: the model's elements
-// (curve elements, sketch planes, direct shapes, CAD imports and links, Revit links), the
-// collectors that walk a document and the filters that test elements' geometry.
+// Stand-in for Revit's API (Autodesk.Revit.DB, .Creation), which can't be had here: the model's
+// elements (curve elements, sketch planes, direct shapes, CAD imports and links, Revit links) and
+// the factories that make curve elements and family instances.
 using System;
 using System.Collections;
 using System.Collections.Generic;
