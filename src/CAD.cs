@@ -118,7 +118,7 @@ using Autodesk.Revit.UI;
                 bool isViewCurve = isViewSpecific && (owner.ViewType == ViewType.DraftingView);
                 bool isViewFamilyCurve = familyDoc && (imCategory.CategoryType == CategoryType.Annotation);
                 var familyCategoryTypes = new string[] { "OST_DetailComponents", "OST_FabricationDetailCurves" };
-                bool inTypeCategory = familyDoc && familyCategoryTypes.Any(x => x == imCategory.Name);
+                bool inTypeCategory = familyDoc && familyCategoryTypes.Any(x => x == ((BuiltInCategory)imCategory.Id.IntegerValue).ToString());
 
                 if (isViewCurve || isViewFamilyCurve || inTypeCategory)
                 {
@@ -217,7 +217,7 @@ using Autodesk.Revit.UI;
                 throw new InvalidOperationException("Detail curves can not be created from a " + viewType.ToString() + "View.");
             }
             var familyCategoryTypes = new string[] { "OST_DetailComponents", "OST_FabricationDetailCurves" };
-            bool inFamilyCategory = familyDoc && familyCategoryTypes.Any(x => x == imCategory.Name);
+            bool inFamilyCategory = familyDoc && familyCategoryTypes.Any(x => x == ((BuiltInCategory)imCategory.Id.IntegerValue).ToString());
             
             // Inside a family document, detail curves are allowed only in annotation families or
             // the listed detail categories.
@@ -278,7 +278,7 @@ using Autodesk.Revit.UI;
                 "OST_DetailComponents",
                 "OST_GenericAnnotation",
                 "OST_SpecialityEquipment"
-            }.Any(x => x == imCategory.Name);
+            }.Any(x => x == ((BuiltInCategory)imCategory.Id.IntegerValue).ToString());
 
             // The name aside, this flag is true for adaptive families.
             var isPlacedAnotThree = familyDoc && doc.OwnerFamily.FamilyPlacementType == FamilyPlacementType.Adaptive;

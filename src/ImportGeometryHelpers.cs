@@ -119,12 +119,12 @@ internal sealed class ImportGeometryHelpers
 
         ElementId sketchPlaneParameterId = sketchPlaneParam.AsElementId();
 
-        if (sketchPlaneParameterId == null)
+        if (sketchPlaneParameterId == null || sketchPlaneParameterId == ElementId.InvalidElementId)
         {
             return null;
         }
 
-        Autodesk.Revit.DB.SketchPlane sketchPlane = SketchPlane.Create(doc, sketchPlaneParameterId);
+        Autodesk.Revit.DB.SketchPlane sketchPlane = doc.GetElement(sketchPlaneParameterId) as SketchPlane;
 
         return sketchPlane;
     }
@@ -350,7 +350,7 @@ internal sealed class ImportGeometryHelpers
             {
                 if (!crv.IsBound)
                 {
-                    crv.MakeUnbound();
+                    CurveUtils2.EnsureBound(crv);
                 }
 
                 DetailCurve detailCurve = inFamily ? doc.FamilyCreate.NewDetailCurve(viewToImportTo, crv) : doc.Create.NewDetailCurve(viewToImportTo, crv);

@@ -42,7 +42,7 @@ namespace Autodesk.Revit.DB
         OST_Schedules = -2000573, OST_ScheduleGraphics = -2000570, OST_PanelScheduleGraphics = -2151025,
         OST_GenericModel = -2000151, OST_Furniture = -2000080,
         OST_Levels = -2000240, OST_GraphicsStyles = -2000600,
-        OST_RvtLinks = -2001352,
+        OST_RvtLinks = -2001352, OST_DetailComponents = -2002000,
     }
 
     public enum BuiltInParameter

@@ -13,8 +13,6 @@ namespace Autodesk.Revit.DB
         private readonly Plane plane;
         private SketchPlane(Document document, Plane plane) : base(document, null) { this.plane = plane; }
         public static SketchPlane Create(Document document, Plane plane) => new SketchPlane(document, plane);
-        public static SketchPlane Create(Document document, ElementId planeId) =>
-            document.GetElement(planeId) is SketchPlane sketchPlane ? new SketchPlane(document, sketchPlane.plane) : null;
         public Plane GetPlane() => plane;
     }
 
@@ -227,8 +225,11 @@ namespace Autodesk.Revit.Creation
             return new ModelCurve(Document, curve, sketchPlane, LinesCategory);
         }
 
-        public DetailCurve NewDetailCurve(View view, Curve geometryCurve) =>
-            new DetailCurve(Document, view, geometryCurve, LinesCategory);
+        public DetailCurve NewDetailCurve(View view, Curve geometryCurve)
+        {
+            if (!geometryCurve.IsBound) throw new ArgumentException("A detail curve must be bound.");
+            return new DetailCurve(Document, view, geometryCurve, LinesCategory);
+        }
 
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, DB.Structure.StructuralType structuralType) =>
             new FamilyInstance(Document, symbol) { Location = new LocationPoint(location) };

@@ -105,6 +105,22 @@ public class CadImportTests
     }
 
     [Fact]
+    public void DetailCurvesFromCADLayersDrawsAFullCircleInADetailItemFamily()
+    {
+        var document = Family(BuiltInCategory.OST_DetailComponents);
+        var view = FloorPlan(document);
+        var circle = Arc.Create(XYZ.Zero, 2, 0, 2 * Math.PI, XYZ.BasisX, XYZ.BasisY);
+        circle.MakeUnbound();
+        var import = Import(document, "detail.dwg", new Dictionary<string, IList<GeometryObject>> { { "CIRCLE", new List<GeometryObject> { circle } } });
+
+        var result = CAD.DetailCurvesFromCADLayers(Wrap(import), Wrap(view), new List<string>(), new List<string>());
+
+        var curve = ((DetailCurve)Items<List<object>>(result["DetailCurves"]).Single().Cast<Revit.Elements.Element>().Single().InternalElement).GeometryCurve;
+        Assert.True(curve.IsBound);
+        Assert.Equal(4 * Math.PI, curve.Length, 9);
+    }
+
+    [Fact]
     public void SymbolicCurvesFromCADLayersDrawsByLayerInAModelFamily()
     {
         var document = Family(BuiltInCategory.OST_GenericModel);
