@@ -21,6 +21,7 @@ internal static class GeometryExtractor
 	internal static System.Collections.Generic.List<Solid> GetSolids(Element element, Options options) {
 		var geometryElement = element.get_Geometry(options);
 		var forms = new List<Solid>();
+		if (geometryElement == null) return forms;
 		foreach (GeometryObject geo in geometryElement)
 		{
 			if (geo.GetType() == typeof(GeometryInstance))

@@ -163,5 +163,6 @@ public class SpatialTests
         var seat = (DS.Point)Linked(BuiltInCategory.OST_Furniture).Single().Location;
         Assert.Equal(new[] { 100.0, 5, 0 }, new[] { seat.X, seat.Y, seat.Z }.Select(v => Math.Round(v, 9)));
         Assert.Equal(linkedChair.Id.IntegerValue, Linked(BuiltInCategory.OST_Furniture).Single().Id);
+        Assert.Empty(Linked(BuiltInCategory.OST_Furniture).Single().Solids);
     }
 }

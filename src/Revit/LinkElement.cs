@@ -78,8 +78,8 @@ namespace Revit
         {
             get
             {
-                // This throws when the element had no bounding box, because GetBounds is then
-                // null.
+                // An element that had no bounding box has none in the host either.
+                if (GetBounds() is null) return null;
                 using (var min = GetBounds().MinimumPoint.ToPoint(true))
                 using (var max = GetBounds().MaximumPoint.ToPoint(true))
                     return Autodesk.DesignScript.Geometry.BoundingBox.ByCorners(min, max);
