@@ -260,8 +260,8 @@ internal sealed partial class SheetDuplicator
 
     static bool CheckForSecondNumberRepetition(string tempViewName, string phaseNumber, Regex rxNumeric)
     {
-        // True when either string contains a duplicate tag.
-        return new[] { tempViewName, phaseNumber }.Any(rxNumeric.IsMatch);
+        // True when either string contains a duplicate tag; a null one contains none.
+        return new[] { tempViewName, phaseNumber }.Any(s => s != null && rxNumeric.IsMatch(s));
     }
 
     /// <summary>
@@ -303,7 +303,8 @@ internal sealed partial class SheetDuplicator
 
         // Get all Current Sheets in Doc
         var vSheets = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Sheets).Cast<ViewSheet>().ToList();
-        // Grows as sheets are created, so repeated sheets in the input are caught too.
+        // This list and vSheets grow as sheets are created, so a sheet repeated in the input is
+        // caught and its copy returned too.
         var checkSheets = vSheets.Select(s => s.SheetNumber).ToList();
 
         // Get all current views in Doc
@@ -332,7 +333,7 @@ internal sealed partial class SheetDuplicator
             // Get Title Block Family Symbol
             var ftb = new FilteredElementCollector(doc, new ElementId(osheet.Id))
                 .OfCategory(BuiltInCategory.OST_TitleBlocks).ToElements()
-                .Cast<FamilyInstance>().ToList().First().Symbol;
+                .Cast<FamilyInstance>().ToList().FirstOrDefault()?.Symbol;
 
             // Build New SheetNumber and compare if it isn't already in the doc
             var newSheetNumber = osheet.SheetNumber;
@@ -349,10 +350,11 @@ internal sealed partial class SheetDuplicator
                 continue;
             }
             
-            var viewSheet = ViewSheet.Create(doc, ftb.Id);
+            var viewSheet = ViewSheet.Create(doc, ftb?.Id ?? ElementId.InvalidElementId);
             viewSheet.get_Parameter(BuiltInParameter.SHEET_NUMBER).Set(sheetName);
 
             checkSheets.Add(sheetName);
+            vSheets.Add(viewSheet);
             viewSheet.get_Parameter(BuiltInParameter.SHEET_NAME).Set(oSheetName);
 
             var rc = RevitServices.Persistence.DocumentManager.Instance.CurrentDBDocument.Application.VersionNumber;

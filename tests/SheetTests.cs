@@ -102,6 +102,23 @@ public class SheetTests
 
         Assert.Equal(existing.Id.IntegerValue, Items<Revit.Elements.Element>(result["Sheet"]).Single().Id);
         Assert.Equal(2, Sheets().Count);
+
+        var twice = Items<Revit.Elements.Element>(Revit.Sheet.Duplicate(DsSheets(sheet, sheet), true, false, 0, "-B", "X")["Sheet"]);
+        Assert.Equal(new[] { "XA101-B", "XA101-B" }, twice.Select(s => ((ViewSheet)s.InternalElement).SheetNumber));
+        Assert.Equal(3, Sheets().Count);
+    }
+
+    [Fact]
+    public void DuplicateCopiesASheetWithoutTitleBlockWhenOnlyAPrefixIsGiven()
+    {
+        var sheet = ViewSheet.Create(document, ElementId.InvalidElementId);
+        sheet.SheetNumber = "A101";
+
+        var result = Revit.Sheet.Duplicate(DsSheets(sheet), true, false, 0, null, "X");
+
+        var copy = (ViewSheet)Items<Revit.Elements.Element>(result["Sheet"]).Single().InternalElement;
+        Assert.Equal("XA101", copy.SheetNumber);
+        Assert.Empty(OnSheet(document, copy).OfType<FamilyInstance>());
     }
 
     [Fact]
