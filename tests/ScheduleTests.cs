@@ -66,7 +66,7 @@ public class ScheduleTests
     {
         Assert.Equal(new[] { new[] { "Sheet Name", "", "Plans", "Sections" } },
             Revit.Schedule.GetDataColumns(Wrap(sheetList), new List<int> { 1, 2 }, false, true).Select(c => c.ToArray()));
-        Assert.Equal(new[] { new[] { "", "Lights", "Spare", "40 A" } },
+        Assert.Equal(new[] { new[] { "", "Lights", "Spare", "40 A" }, new[] { "", "20 A", "", "" } },
             Revit.Schedule.GetDataColumns(Wrap(panel), new List<int> { 1, 2 }, false, true).Select(c => c.ToArray()));
     }
 

@@ -314,10 +314,10 @@ namespace Revit
           else
           {
             // Only panel schedules pad a missing cell with an empty string, and only while the
-            // index is below the widest last column seen. Otherwise the column stops at the first
-            // row too short for it.
+            // index is at most the widest last column seen. Otherwise the column stops at the
+            // first row too short for it.
             if (isPanelSchedule & index
-              < schedule.GetLastColumn())
+              <= schedule.GetLastColumn())
             {
               columnData.Add
                 (System.String.Empty);
