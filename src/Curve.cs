@@ -36,7 +36,7 @@ public class Curve
         var dynamoTolerance = ElementConversions.ConvertToDisplayUnits(document, 1d);
         // The flag reports whether the inputs were Revit elements rather than geometry curves; it
         // decides both how each item converts and which sort and report path runs later.
-        var consideredCurves = CurveUtils2.CollectCurveElements(document, curves,
+        var consideredCurves = CurveHelpers.CollectCurveElements(document, curves,
             out var priorityInputIsElements);
 
         // Number of sample points compared per curve when two NurbSplines overlap.
@@ -57,7 +57,7 @@ public class Curve
 
             // Curves are converted anew for every comparison and disposed right after it. For n
             // curves this costs up to about n²/2 conversions.
-            var uniqueCurve = CurveUtils2.ToRevitCurve(uniqueToConsider, dynamoTolerance,
+            var uniqueCurve = CurveHelpers.ToRevitCurve(uniqueToConsider, dynamoTolerance,
                 priorityInputIsElements, isLegacyVersion);
 
             var checkedCurves = new List<object>();
@@ -68,7 +68,7 @@ public class Curve
                 var toCheck = consideredCurves[0];
                 consideredCurves.RemoveAt(0);
 
-                var checkingCurve = CurveUtils2.ToRevitCurve(toCheck, dynamoTolerance,
+                var checkingCurve = CurveHelpers.ToRevitCurve(toCheck, dynamoTolerance,
                     priorityInputIsElements, isLegacyVersion);
 
                 var comparison = uniqueCurve.Intersect(checkingCurve);
@@ -80,7 +80,7 @@ public class Curve
                         // midpoints match too; otherwise the candidate is kept for a later pass.
                         if ((uniqueCurve.GetType() == typeof(RDB.Ellipse)
                              | uniqueCurve.GetType() == typeof(RDB.Arc))
-                            && !CurveUtils2.AreMidpointsEqual(uniqueCurve, checkingCurve))
+                            && !CurveHelpers.AreMidpointsEqual(uniqueCurve, checkingCurve))
                         {
                             checkedCurves.Add(toCheck);
                         }
@@ -98,9 +98,9 @@ public class Curve
                         when uniqueCurve.GetType() == typeof(RDB.NurbSpline)
                              && checkingCurve.GetType() == typeof(RDB.NurbSpline):
                     {
-                        var boundsToCheck = CurveUtils2.SampleCurvePoints(checkingCurve);
-                        var boundsToConsider = CurveUtils2.SampleCurvePoints(uniqueCurve);
-                        if (CurveUtils2.AreCurvesMatching(uniqueCurve, checkingCurve,
+                        var boundsToCheck = CurveHelpers.SampleCurvePoints(checkingCurve);
+                        var boundsToConsider = CurveHelpers.SampleCurvePoints(uniqueCurve);
+                        if (CurveHelpers.AreCurvesMatching(uniqueCurve, checkingCurve,
                             boundsToConsider, boundsToCheck, boundsLength))
                         {
                             isUnique = false;
@@ -251,7 +251,7 @@ public class Curve
             var dsCurve = curves[i];
             var revitCurve = ProtoToRevitCurve.ToRevitType(dsCurve, true);
             // Unbound curves are made bound before the intersection call.
-            CurveUtils2.EnsureBound(revitCurve);
+            CurveHelpers.EnsureBound(revitCurve);
             try
             {
                 var result = revitSolid.IntersectWithCurve(revitCurve, options);

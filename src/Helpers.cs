@@ -434,9 +434,9 @@ SetResourceCulture(System.Globalization.CultureInfo culture)
 }
 
 internal sealed class
-CurveUtils2
+CurveHelpers
 {
-   private CurveUtils2()
+   private CurveHelpers()
    {
    }
 
@@ -655,11 +655,11 @@ AreCurvesMatching(
       bool aligned = false;
       for (int index = 0; index < firstPoints.Length; index++)
       {
-         matches.Add(CurveUtils2.ContainsPoint(firstPoints[index], secondPoints));
+         matches.Add(CurveHelpers.ContainsPoint(firstPoints[index], secondPoints));
       }
       bool allMatch = matches.All(match => match);
       sameLength = allMatch ? Math.Round(first.Length, digits) == Math.Round(second.Length, digits) : false;
-      aligned = allMatch ? CurveUtils2.AreDerivativesAligned(first, second, digits) : false;
+      aligned = allMatch ? CurveHelpers.AreDerivativesAligned(first, second, digits) : false;
       return allMatch && aligned && sameLength;
    }
 }

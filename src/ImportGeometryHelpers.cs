@@ -350,7 +350,7 @@ internal sealed class ImportGeometryHelpers
             {
                 if (!crv.IsBound)
                 {
-                    CurveUtils2.EnsureBound(crv);
+                    CurveHelpers.EnsureBound(crv);
                 }
 
                 DetailCurve detailCurve = inFamily ? doc.FamilyCreate.NewDetailCurve(viewToImportTo, crv) : doc.Create.NewDetailCurve(viewToImportTo, crv);

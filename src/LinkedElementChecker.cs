@@ -82,7 +82,7 @@ internal sealed class CurveSortResult
 		}
 		// Both the picked curves and the shortened groups are converted before being stored,
 		// unlike the round-robin result.
-		return new CurveSortResult(CurveUtils2.ToDsElementLists(sorted), CurveUtils2.ToDsElementLists(groups), remainingCount);
+		return new CurveSortResult(CurveHelpers.ToDsElementLists(sorted), CurveHelpers.ToDsElementLists(groups), remainingCount);
 	}
 	/// <summary>
 	/// Takes the first curve of every group in order, and the count is what stays in the groups.
