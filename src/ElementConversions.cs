@@ -294,7 +294,7 @@ using Revit.GeometryConversion;
                     .ToProtoType(true);
             }
           
-            ScheduleValidator.ThrowInvalidState(v);
+            InputValidator.ThrowInvalidState(v);
             return null;
         }
 

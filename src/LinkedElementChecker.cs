@@ -187,7 +187,7 @@ internal sealed class IntersectsFilterFactory
 		passes = AnyFilterPasses(filterCache[key], element);
 	}
 }
-internal sealed class ScheduleValidator
+internal sealed class InputValidator
 {
 	static string message = ResourceStrings.ResolveString(530478284);
 	/// <summary>

@@ -21,7 +21,7 @@ namespace Revit
             double tolerance = 0d
         )
         {
-            ScheduleValidator.ValidateNotLinked(elements, ResourceStrings.ResolveString(530479980),
+            InputValidator.ValidateNotLinked(elements, ResourceStrings.ResolveString(530479980),
                 ResourceStrings.ResolveString(530474120));
 
             var modelDocument = DocumentManager.Instance.CurrentDBDocument;
@@ -53,7 +53,7 @@ namespace Revit
         {
             // Same as GetElementsInside, except that elements only need to touch the volume, not
             // lie fully inside it.
-            ScheduleValidator.ValidateNotLinked(elements, ResourceStrings.ResolveString(530474143),
+            InputValidator.ValidateNotLinked(elements, ResourceStrings.ResolveString(530474143),
                 ResourceStrings.ResolveString(530474120));
 
             var modelDocument = DocumentManager.Instance.CurrentDBDocument;

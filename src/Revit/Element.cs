@@ -19,9 +19,9 @@ namespace Revit
             List<RE.Element> elementSetB
         )
         {
-            ScheduleValidator.ValidateNotLinked(elementSetA, ResourceStrings.ResolveString(530474182),
+            InputValidator.ValidateNotLinked(elementSetA, ResourceStrings.ResolveString(530474182),
                 ResourceStrings.ResolveString(530474214));
-            ScheduleValidator.ValidateNotLinked(elementSetB, ResourceStrings.ResolveString(530474182),
+            InputValidator.ValidateNotLinked(elementSetB, ResourceStrings.ResolveString(530474182),
                 ResourceStrings.ResolveString(530474224));
 
             var isLegacyVersion =
@@ -148,7 +148,7 @@ namespace Revit
             List<RE.Element> elements
         )
         {
-            ScheduleValidator.ValidateNotLinked(elements, ResourceStrings.ResolveString(530473986),
+            InputValidator.ValidateNotLinked(elements, ResourceStrings.ResolveString(530473986),
                 ResourceStrings.ResolveString(530474120));
 
             var modelDocument = DocumentManager.Instance.CurrentDBDocument;

@@ -236,7 +236,7 @@ namespace Revit
       ElementConversions.AssignViewsToSchedule(schedule,
         scheduleView, document);
 
-      ScheduleValidator.ValidateSchedule(schedule,
+      InputValidator.ValidateSchedule(schedule,
         scheduleView, paramName);
 
       // Anything that is not a ViewSchedule is handed to the panel loader, which casts it to

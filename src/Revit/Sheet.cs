@@ -34,7 +34,7 @@ namespace Revit
       // the same check.
       scheduleData.Load(scheduleData, scheduleView, false, true, paramName);
 
-      ScheduleValidator.ValidateSchedule(scheduleData, scheduleView, paramName);
+      InputValidator.ValidateSchedule(scheduleData, scheduleView, paramName);
 
       if (scheduleData.GetView().ViewType !=
         Autodesk.Revit.DB.ViewType.Schedule)
@@ -129,7 +129,7 @@ namespace Revit
       var dbDocument = DocumentManager.Instance.CurrentDBDocument;
 
       string paramName = ResourceStrings.ResolveString(530474935);
-      ScheduleValidator.ValidateElementNames(sheets, numbers, names, paramName, false);
+      InputValidator.ValidateElementNames(sheets, numbers, names, paramName, false);
 
       List<string> existingNumbers = ElementConversions.GetSheetNumbers(new
         FilteredElementCollector(dbDocument)
@@ -177,7 +177,7 @@ namespace Revit
             & !sheetNumbers.Contains(s)) conflicts.Add(s);
         }
 
-        ScheduleValidator.ValidateElementNames(sheets, numbers, names, paramName,
+        InputValidator.ValidateElementNames(sheets, numbers, names, paramName,
             (conflicts.Count > 0));
 
         // Each sheet first gets its element id as a temporary number. This way, swapping numbers
