@@ -27,22 +27,22 @@ internal sealed class LinkedElementChecker
 }
 internal sealed class CurveSortResult
 {
-	int eh;
-	System.Collections.Generic.List<object> ef = new System.Collections.Generic.List<object>();
-	System.Collections.Generic.List<System.Collections.Generic.List<object>> eg = new System.Collections.Generic.List<System.Collections.Generic.List<object>>();
-	CurveSortResult(List<object> els, List<List<object>> clr, int remaining) {
-		ef = els;
-		eg = clr;
-		eh = remaining;
+	int remainingCount;
+	System.Collections.Generic.List<object> sortedItems;
+	System.Collections.Generic.List<System.Collections.Generic.List<object>> remainingGroups;
+	CurveSortResult(List<object> sortedItems, List<List<object>> remainingGroups, int remainingCount) {
+		this.sortedItems = sortedItems;
+		this.remainingGroups = remainingGroups;
+		this.remainingCount = remainingCount;
 	}
 	internal List<object> GetSortedItems() {
-		return ef;
+		return sortedItems;
 	}
 	internal System.Collections.Generic.List<System.Collections.Generic.List<object>> GetRemainingGroups() {
-		return eg;
+		return remainingGroups;
 	}
 	internal int GetRemainingCount() {
-		return eh;
+		return remainingCount;
 	}
 	/// <summary>
 	/// Takes one curve from each group, the first whose line style matches the earliest entry in
@@ -51,21 +51,21 @@ internal sealed class CurveSortResult
 	/// </summary>
 	internal static CurveSortResult SortByLineStyle(System.Collections.Generic.List<object> sorted, System.Collections.Generic.List<System.Collections.Generic.List<object>> groups, System.Collections.Generic.List<string> lineStyles) {
 		var remainingCount = 0;
-		foreach (var line in groups)
+		foreach (var group in groups)
 		{
 			bool elementFound = false;
 			for (int i = 0; i < lineStyles.Count; i++)
 			{
-				for (int j = 0; j < line.Count; j++)
+				for (int j = 0; j < group.Count; j++)
 				{
 					// Find the matching element by comparing the lineStyle of the curve.
-					if (((CurveElement)line[j]).LineStyle.Name == lineStyles[i])
+					if (((CurveElement)group[j]).LineStyle.Name == lineStyles[i])
 					{
-						sorted.Add(line[j]);
+						sorted.Add(group[j]);
 						// Remove the old element.
-						line.RemoveAt(j);
+						group.RemoveAt(j);
 						// The count is added once per group, after its single removal.
-						remainingCount += line.Count;
+						remainingCount += group.Count;
 						elementFound = true;
 						break;
 					}
@@ -75,9 +75,9 @@ internal sealed class CurveSortResult
 			}
 			if (!elementFound)
 			{
-				sorted.Add(line[0]);
-				line.RemoveAt(0);
-				remainingCount += line.Count;
+				sorted.Add(group[0]);
+				group.RemoveAt(0);
+				remainingCount += group.Count;
 			}
 		}
 		// Both the picked curves and the shortened groups are converted before being stored,
@@ -88,14 +88,14 @@ internal sealed class CurveSortResult
 	/// Takes the first curve of every group in order, and the count is what stays in the groups.
 	/// </summary>
 	internal static CurveSortResult SortRoundRobin(System.Collections.Generic.List<object> sorted, System.Collections.Generic.List<System.Collections.Generic.List<object>> groups) {
-		int rcount = 0;
+		int remainingCount = 0;
 		for (int i = 0; i < groups.Count; i++)
 		{
 			sorted.Add(groups[i][0]);
 			groups[i].RemoveAt(0);
-			rcount += groups[i].Count;
+			remainingCount += groups[i].Count;
 		}
-		return new CurveSortResult(sorted, groups, rcount);
+		return new CurveSortResult(sorted, groups, remainingCount);
 	}
 }
 internal sealed class IntersectsFilterFactory
