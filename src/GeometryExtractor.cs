@@ -20,8 +20,8 @@ internal static class GeometryExtractor
 	/// </summary>
 	internal static System.Collections.Generic.List<Solid> GetSolids(Element element, Options options) {
 		var geometryElement = element.get_Geometry(options);
-		var forms = new List<Solid>();
-		if (geometryElement == null) return forms;
+		var solids = new List<Solid>();
+		if (geometryElement == null) return solids;
 		foreach (GeometryObject geo in geometryElement)
 		{
 			if (geo.GetType() == typeof(GeometryInstance))
@@ -31,16 +31,16 @@ internal static class GeometryExtractor
 				{
 					if (instObj.GetType() == typeof(Solid))
 					{
-						forms.Add((Solid)instObj);
+						solids.Add((Solid)instObj);
 					}
 				}
 			}
 			else if (geo.GetType() == typeof(Solid))
 			{
-				forms.Add((Solid)geo);
+				solids.Add((Solid)geo);
 			}
 		}
-		return forms;
+		return solids;
 	}
 	/// <summary>
 	/// Returns null for a null element, otherwise one converted solid per Revit solid that
@@ -51,19 +51,19 @@ internal static class GeometryExtractor
 		{
 			System.Collections.Generic.List<Solid> revitSolids = GeometryExtractor.GetSolids(element, new Options());
 			System.Collections.Generic.List<Autodesk.DesignScript.Geometry.Solid> protoSolids = new System.Collections.Generic.List<Autodesk.DesignScript.Geometry.Solid>();
-			for (int cd = 0; cd < revitSolids.Count; cd++)
+			for (int i = 0; i < revitSolids.Count; i++)
 			{
 				// The transformed copy is only needed for conversion, so it is disposed once
 				// converted whether or not conversion succeeded.
-				var solid = SolidUtils.CreateTransformed(revitSolids[cd], transform);
+				var solid = SolidUtils.CreateTransformed(revitSolids[i], transform);
 				// A solid that throws or converts to null is skipped rather than failing the whole
 				// element.
 				try
 				{
-					var h = Revit.GeometryConversion.RevitToProtoSolid.ToProtoType(solid);
-					if (h != null)
+					var protoSolid = Revit.GeometryConversion.RevitToProtoSolid.ToProtoType(solid);
+					if (protoSolid != null)
 					{
-						protoSolids.Add(h);
+						protoSolids.Add(protoSolid);
 					}
 				}
 				catch (Exception)
@@ -92,14 +92,14 @@ internal static class GeometryExtractor
 		options.ComputeReferences = true;
 		List<Solid> solids = GeometryExtractor.GetSolids(element, options);
 		var surfaces = new System.Collections.Generic.List<Autodesk.DesignScript.Geometry.Surface>();
-		for (int h = 0; h < solids.Count; h++)
+		for (int i = 0; i < solids.Count; i++)
 		{
-			var solid = SolidUtils.CreateTransformed(solids[h], transform);
+			var solid = SolidUtils.CreateTransformed(solids[i], transform);
 			var faceArray = solid.Faces;
 			// The transformed solid's faces carry no reference into the link, so tags come from
 			// the matching face of the original solid; this relies on both face arrays keeping the
 			// same order.
-			var originalFaces = solids[h].Faces;
+			var originalFaces = solids[i].Faces;
 			// An exception stops this solid's remaining faces, keeping surfaces already added, and
 			// moves on to the next solid.
 			try
