@@ -39,8 +39,8 @@ public class Curve
         var consideredCurves = CurveHelpers.CollectCurveElements(document, curves,
             out var priorityInputIsElements);
 
-        // Number of sample points compared per curve when two NurbSplines overlap.
-        const int boundsLength = 3;
+        // Digits that start points and lengths are rounded to when two NurbSplines overlap.
+        const int roundingDigits = 3;
 
         // The transaction opens before the scan because a deletion may follow; it is closed after
         // sorting, whether or not anything was deleted.
@@ -98,10 +98,10 @@ public class Curve
                         when uniqueCurve.GetType() == typeof(RDB.NurbSpline)
                              && checkingCurve.GetType() == typeof(RDB.NurbSpline):
                     {
-                        var boundsToCheck = CurveHelpers.SampleCurvePoints(checkingCurve);
-                        var boundsToConsider = CurveHelpers.SampleCurvePoints(uniqueCurve);
+                        var pointsToCheck = CurveHelpers.SampleCurvePoints(checkingCurve);
+                        var pointsToConsider = CurveHelpers.SampleCurvePoints(uniqueCurve);
                         if (CurveHelpers.AreCurvesMatching(uniqueCurve, checkingCurve,
-                            boundsToConsider, boundsToCheck, boundsLength))
+                            pointsToConsider, pointsToCheck, roundingDigits))
                         {
                             isUnique = false;
                             groupedCurve.Add(toCheck);
@@ -139,9 +139,8 @@ public class Curve
         }
 
         var duplicatesFound = string.Empty;
-        // True when no group was found. Despite the name, it means there is nothing to report or
-        // delete.
-        var duplicateJoined = groupedCurves.Count == 0;
+        // True when no group was found: there is nothing to report or delete.
+        var noDuplicates = groupedCurves.Count == 0;
         CurveSortResult result;
         string searchType;
         if (priorityInputIsElements)
@@ -152,7 +151,7 @@ public class Curve
             // Only element input can be deleted, because each grouped item is cast to a Revit
             // element. Emptying the groups afterwards means the deleted elements are not also
             // returned as duplicates.
-            if (deleteRevitCurves & !duplicateJoined)
+            if (deleteRevitCurves & !noDuplicates)
             {
                 var elementsToDelete = new List<RDB.ElementId>();
                 foreach (List<object> grouping in result.GetRemainingGroups())
@@ -178,7 +177,7 @@ public class Curve
         // duplicates and adds a plural suffix unless that count is exactly 1.
         duplicatesFound = duplicatesFound != string.Empty
             ? duplicatesFound
-            : !duplicateJoined
+            : !noDuplicates
                 ? $"{result.GetRemainingCount()}{ResourceStrings.ResolveString(530480073)}{searchType}"
                   + $"{ResourceStrings.ResolveString(530480091)}{(result.GetRemainingCount() == 1 ? string.Empty : ResourceStrings.ResolveString(530478339))}{ResourceStrings.ResolveString(530480104)}"
                 : ResourceStrings.ResolveString(530480125);
