@@ -28,13 +28,13 @@ using Revit.GeometryConversion;
             => toConvert.InternalElement;
         internal static List<RD.Element> ToRDelements(this List<Element> toConvert)           
         {
-            var Revitelements = new List<RD.Element>();
+            var revitElements = new List<RD.Element>();
 
             for (int i = 0; i < toConvert .Count; i++)
             {
-                Revitelements.Add(toConvert[i].InternalElement);
+                revitElements.Add(toConvert[i].InternalElement);
             }
-            return Revitelements;
+            return revitElements;
         }       
          /// <summary>
          /// Wraps a single T in a one-item list so callers can pass either one value or a list. Any
@@ -106,22 +106,20 @@ using Revit.GeometryConversion;
         {
             var currUnit = doc.GetUnits().GetFormatOptions(UnitType.UT_Length).DisplayUnits;
             var fact = UnitUtils.ConvertFromInternalUnits(1, currUnit);
-            var ret = val / fact;
-
-            return ret;
+            return val / fact;
         }
         internal static bool IsRevitVersionBefore2017(this Document doc)            
             {return Convert.ToInt16(doc.Application.VersionNumber) < 2017;}
         private static TaskDialogResult ViewConflictDialog()
         {
-            var revit2016Dlg = new TaskDialog(Resources.SCHEDAVIEW)
+            var dialog = new TaskDialog(Resources.SCHEDAVIEW)
             {
                 Title = Resources.SCHEDAVIEW_CONFLICT,
                 MainInstruction = Resources.SCHEDA_VIEWS_WARN,            
                 CommonButtons = TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No,
                 AllowCancellation = false
             };
-            return revit2016Dlg.Show();
+            return dialog.Show();
 
         }
         /// <summary>
@@ -130,12 +128,12 @@ using Revit.GeometryConversion;
         /// input is treated as a wrapped element and only schedule or panel schedule views are
         /// accepted.
         /// </summary>
-        internal static void AssignViewsToSchedule(this Revit.Schedule fabScheduleConvert, object input, Document doc)
+        internal static void AssignViewsToSchedule(this Revit.Schedule schedule, object input, Document doc)
         {
 
             var viewDictionary = new Dictionary<ViewType, View>();
 
-            var viewsDrafting = new FilteredElementCollector(doc)
+            var scheduleViews = new FilteredElementCollector(doc)
                 .OfClass(typeof(View))
                 .Cast<View>()
                 .Where(x => x.ViewType == ViewType.Schedule || x.ViewType == ViewType.PanelSchedule)
@@ -147,20 +145,20 @@ using Revit.GeometryConversion;
                  
                 
 
-                foreach (View draftingView in viewsDrafting)
+                foreach (View scheduleView in scheduleViews)
                 {
-                    if (draftingView.get_Parameter(BuiltInParameter.VIEW_DESCRIPTION).AsString() == val)
+                    if (scheduleView.get_Parameter(BuiltInParameter.VIEW_DESCRIPTION).AsString() == val)
                     {                     
-                        var type = draftingView.ViewType;
+                        var type = scheduleView.ViewType;
                         // Keyed by view type, so when several views of one type share the description
                         // the last one found replaces the earlier ones.
-                        viewDictionary[type] = draftingView;                       
+                        viewDictionary[type] = scheduleView;                       
                     }                   
                 }
 
                 if (viewDictionary.Keys.Count == 0)
                 {
-                    fabScheduleConvert.GetFootings().Add(Resources.SCHEDA_VIEW_NOTFOUND);
+                    schedule.GetFootings().Add(Resources.SCHEDA_VIEW_NOTFOUND);
 
                 }
             }
@@ -172,16 +170,16 @@ using Revit.GeometryConversion;
                 {
                     var el = (input as dsE.Element).InternalElement;
 
-                    var viewDraft = el as View;
-                    var type = viewDraft.ViewType;
+                    var view = el as View;
+                    var type = view.ViewType;
                     if (type == ViewType.Schedule  || type == ViewType.PanelSchedule)
                     {
-                        viewDictionary[type] = viewDraft;
+                        viewDictionary[type] = view;
                         
                     }
                     else
                     {
-                        fabScheduleConvert.GetHeadings().Add(Resources.SCHEDA_VIEWERR + type + Resources.SCHEDA_VIEWERR1);
+                        schedule.GetHeadings().Add(Resources.SCHEDA_VIEWERR + type + Resources.SCHEDA_VIEWERR1);
                     }
                 }
                 catch
@@ -199,41 +197,41 @@ using Revit.GeometryConversion;
 
                 if (dlg == TaskDialogResult.Yes)
                 {
-                    fabScheduleConvert.SetView(viewDictionary[ViewType.Schedule]);
+                    schedule.SetView(viewDictionary[ViewType.Schedule]);
                 }
                 else
                 {
-                    fabScheduleConvert.SetView(viewDictionary[ViewType.PanelSchedule]);
+                    schedule.SetView(viewDictionary[ViewType.PanelSchedule]);
                 }
             }
             else if(viewDictionary.Keys.Count == 1)
             {
-                fabScheduleConvert.SetView(viewDictionary.Values.ToList()[0]);
+                schedule.SetView(viewDictionary.Values.ToList()[0]);
             }
         }
         internal static List<string> GetSheetNumbers(List<ViewSheet> sheets)
         {
                                  
-            var doubleValues = new List<string>();
+            var sheetNumbers = new List<string>();
             for (int i = 0; i < sheets.Count(); i++)
             {
-                doubleValues.Add(sheets[i].SheetNumber);
+                sheetNumbers.Add(sheets[i].SheetNumber);
             }
-            return doubleValues;        
+            return sheetNumbers;        
         }
 
         /// <summary>
-        /// Values is indexed in step with sheets and must hold at least as many items, otherwise
+        /// values is indexed in step with sheets and must hold at least as many items, otherwise
         /// the loop throws at the first missing index.
         /// </summary>
-        internal static void SetSheetParameterValues(List<ViewSheet> sheets, List<string> Values, BuiltInParameter parameterToModify)
+        internal static void SetSheetParameterValues(List<ViewSheet> sheets, List<string> values, BuiltInParameter parameterToModify)
         {
            
                
             
             for (int i = 0; i < sheets.Count; i++)
             {
-                sheets[i].get_Parameter(parameterToModify).Set(Values[i]);
+                sheets[i].get_Parameter(parameterToModify).Set(values[i]);
             }
             
         }
@@ -245,17 +243,16 @@ using Revit.GeometryConversion;
         /// </summary>
         internal static List<string> PadListToLength(int listCount, List<string> targetList)
         {
-          int divisionCountCeiling = targetList.Count;
-          var listOut = targetList;
+          int count = targetList.Count;
                  
-            if ( divisionCountCeiling < listCount)
+            if ( count < listCount)
             {
-                int repeat = listCount - divisionCountCeiling ;
+                int repeat = listCount - count ;
                 
-                listOut.AddRange(Enumerable.Repeat(targetList[divisionCountCeiling - 1], repeat));
+                targetList.AddRange(Enumerable.Repeat(targetList[count - 1], repeat));
                 
             }
-            return listOut;
+            return targetList;
         }
         internal static List<ElementId> GetElementIds(this List<Element> elements)
         {
@@ -270,31 +267,31 @@ using Revit.GeometryConversion;
         /// <summary>
         /// Finds out if two LinkElements are the same.
         /// </summary>
-        internal static bool AreSameLinkElement(this Revit.LinkElement l1, Revit.LinkElement l2)
+        internal static bool AreSameLinkElement(this Revit.LinkElement first, Revit.LinkElement second)
         {
             // Equal only when both the link name and the element id match.
-            return l1.GetLinkName() == l2.GetLinkName() && l1.Id == l2.Id;
+            return first.GetLinkName() == second.GetLinkName() && first.Id == second.Id;
         }
 
         /// <summary>
         /// Gets the Protogeometry location of the provided LinkElement.
         /// </summary>
-        internal static DSG.Geometry GetLinkGeometry(this Revit.LinkElement l1, string v)
+        internal static DSG.Geometry GetLinkGeometry(this Revit.LinkElement linkElement, string nodeName)
         {
-            if (l1.InternalElement.Location is LocationPoint)
+            if (linkElement.InternalElement.Location is LocationPoint)
             {
-                var point = l1.InternalElement.Location as LocationPoint;
+                var point = linkElement.InternalElement.Location as LocationPoint;
                 
-                return l1.GetTransform().OfPoint(point.Point).ToPoint(true);
+                return linkElement.GetTransform().OfPoint(point.Point).ToPoint(true);
             }
-            if (l1.InternalElement.Location is LocationCurve)
+            if (linkElement.InternalElement.Location is LocationCurve)
             {
-                return (l1.InternalElement.Location as LocationCurve).Curve
-                    .CreateTransformed(l1.GetTransform())
+                return (linkElement.InternalElement.Location as LocationCurve).Curve
+                    .CreateTransformed(linkElement.GetTransform())
                     .ToProtoType(true);
             }
           
-            InputValidator.ThrowInvalidState(v);
+            InputValidator.ThrowInvalidState(nodeName);
             return null;
         }
 
