@@ -147,24 +147,23 @@ internal sealed class ImportGeometryHelpers
     /// </summary>
     /// <param name="doc">The document.</param>
     /// <param name="importInstance">Imported geometry from an instance of ImportInstance class.</param>
-    /// <param name="layerName">The subcategory names of the imported instance (as GraphicStyleCategory.Name).</param>
+    /// <param name="layerNames">The subcategory names of the imported instance (as GraphicStyleCategory.Name).</param>
     /// <param name="replacedLayerNames">The replaced layer names.</param>
     /// <returns></returns>
-    internal static Dictionary<string, List<object>> CollectGeometryByStyle(Document doc, ImportInstance importInstance, List<string> layerName, List<string> replacedLayerNames)
+    internal static Dictionary<string, List<object>> CollectGeometryByStyle(Document doc, ImportInstance importInstance, List<string> layerNames, List<string> replacedLayerNames)
     {
         Options geomOptions = new Options();
         GeometryElement instGeom = importInstance.get_Geometry(geomOptions);
 
         Dictionary<string, List<object>> curvesDict = new Dictionary<string, List<object>>();
-        List<object> solids = new List<object>();
 
         foreach (GeometryInstance geomInst in instGeom)
         {
             foreach (Autodesk.Revit.DB.GeometryObject geomObj in geomInst.GetInstanceGeometry())
             {
-                ElementId GStyleId = geomObj.GraphicsStyleId;
+                ElementId styleId = geomObj.GraphicsStyleId;
 
-                if (GStyleId == null | GStyleId.IntegerValue == -1)
+                if (styleId == null | styleId.IntegerValue == ElementId.InvalidElementId.IntegerValue)
                 {
                     if (geomObj.GetType() == typeof(Autodesk.Revit.DB.Solid))
                     {
@@ -174,27 +173,23 @@ internal sealed class ImportGeometryHelpers
                         {
                             foreach (Autodesk.Revit.DB.Edge edge in solid.Edges)
                             {
-                                string GStyleName = (doc.GetElement(edge.GraphicsStyleId) as Autodesk.Revit.DB.GraphicsStyle).GraphicsStyleCategory.Name;
+                                string styleName = (doc.GetElement(edge.GraphicsStyleId) as Autodesk.Revit.DB.GraphicsStyle).GraphicsStyleCategory.Name;
 
-                                if (layerName.Contains(GStyleName))
+                                if (layerNames.Contains(styleName))
                                 {
-                                    curvesDict = Hashify(curvesDict, GStyleName, (Autodesk.Revit.DB.GeometryObject)edge.AsCurve());
+                                    curvesDict = Hashify(curvesDict, styleName, edge.AsCurve());
                                 }
                             }
                         }
                     }
-                    else
-                    {
-                        solids.Add(geomObj);
-                    }
                 }
                 else
                 {
-                    string GStyleName = (doc.GetElement(GStyleId) as Autodesk.Revit.DB.GraphicsStyle).GraphicsStyleCategory.Name;
+                    string styleName = (doc.GetElement(styleId) as Autodesk.Revit.DB.GraphicsStyle).GraphicsStyleCategory.Name;
 
-                    if (layerName.Contains(GStyleName))
+                    if (layerNames.Contains(styleName))
                     {
-                        curvesDict = Hashify(curvesDict, GStyleName, geomObj);
+                        curvesDict = Hashify(curvesDict, styleName, geomObj);
                     }
                 }
             }
@@ -427,42 +422,41 @@ internal sealed class ImportGeometryHelpers
     /// <param name="layerNames">The layer names.</param>
     /// <param name="replacedLayerNames">The replaced layer names.</param>
     /// <param name="category">The category of a Revit.ImportInstance.</param>
-    ///<param name="meta">The GraphicStyle of the imported instance.</param>
+    ///<param name="defaultStyle">The GraphicStyle of the imported instance.</param>
     /// <returns></returns>
-    internal static Dictionary<string, Autodesk.Revit.DB.GraphicsStyle> BuildStyleMap(List<string> layerNames, List<string> replacedLayerNames, Autodesk.Revit.DB.Category category, Autodesk.Revit.DB.GraphicsStyle meta)
+    internal static Dictionary<string, Autodesk.Revit.DB.GraphicsStyle> BuildStyleMap(List<string> layerNames, List<string> replacedLayerNames, Autodesk.Revit.DB.Category category, Autodesk.Revit.DB.GraphicsStyle defaultStyle)
     {
-        // Object variables
-        int iterations;
+        int i;
         int layerNameCount;
-        int reLayerNameCount;
+        int replacedNameCount;
 
-        CategoryNameMap currentSubCategory = category.SubCategories;
+        CategoryNameMap subCategories = category.SubCategories;
 
         layerNameCount = layerNames.Count;
-        reLayerNameCount = replacedLayerNames.Count;
+        replacedNameCount = replacedLayerNames.Count;
 
-        bool layerNamesEmpty = reLayerNameCount > 0;
+        bool hasReplacedNames = replacedNameCount > 0;
 
-        if (layerNamesEmpty && reLayerNameCount < layerNameCount)
+        if (hasReplacedNames && replacedNameCount < layerNameCount)
         {
-            int iter = layerNameCount - reLayerNameCount;
+            int missing = layerNameCount - replacedNameCount;
 
-            List<string> filler = Enumerable.Repeat(replacedLayerNames[replacedLayerNames.Count - 1], iter).ToList();
+            List<string> filler = Enumerable.Repeat(replacedLayerNames[replacedLayerNames.Count - 1], missing).ToList();
 
             replacedLayerNames.AddRange(filler);
         }
 
         var subCategoryHash = new Dictionary<string, GraphicsStyle>();
 
-        for (iterations = 0; iterations < layerNameCount; iterations++)
+        for (i = 0; i < layerNameCount; i++)
         {
-            if (layerNamesEmpty && currentSubCategory.Contains(replacedLayerNames[iterations]))
+            if (hasReplacedNames && subCategories.Contains(replacedLayerNames[i]))
             {
-                subCategoryHash.Add(layerNames[iterations], (GraphicsStyle)currentSubCategory[replacedLayerNames[iterations]].GetGraphicsStyle(GraphicsStyleType.Projection));
+                subCategoryHash.Add(layerNames[i], subCategories[replacedLayerNames[i]].GetGraphicsStyle(GraphicsStyleType.Projection));
             }
             else
             {
-                subCategoryHash.Add(layerNames[iterations], meta);
+                subCategoryHash.Add(layerNames[i], defaultStyle);
             }
         }
 
