@@ -5,7 +5,6 @@ using System.Linq;
 using DA = Autodesk.DesignScript.Geometry;
 using DB = Autodesk.Revit.DB;
 using DM = RevitServices.Persistence.DocumentManager;
-using T = ImportGeometryHelpers;
 using TSM = RevitServices.Transactions.TransactionManager;
 using RE = Revit.Elements;
 using DSC = DSCore;
@@ -48,14 +47,14 @@ using Autodesk.Revit.UI;
             // Curves shorter than this tolerance cannot be created in Revit, so the value is
             // passed on to the conversion step.
             double shortCurveTol = doc.Application.ShortCurveTolerance;
-            List<string> allLayerNames = T.GetLayerNames(importInstance, layerNames);
-            Dictionary<string, DB.GraphicsStyle> gsDict = T.BuildStyleMap(allLayerNames, lineStyleMap, imCategory, dwgGS);
-            Dictionary<string, List<object>> cadDict = T.CollectGeometryByStyle(doc, importInstance, allLayerNames, lineStyleMap);
+            List<string> allLayerNames = ImportGeometryHelpers.GetLayerNames(importInstance, layerNames);
+            Dictionary<string, DB.GraphicsStyle> gsDict = ImportGeometryHelpers.BuildStyleMap(allLayerNames, lineStyleMap, imCategory, dwgGS);
+            Dictionary<string, List<object>> cadDict = ImportGeometryHelpers.CollectGeometryByStyle(doc, importInstance, allLayerNames, lineStyleMap);
             // Values and Keys are read from the same dictionary with no change in between, so
             // their orders match and the two lists stay index-aligned.
             List<List<object>> allCurves = cadDict.Values.ToList();
             _layerKeys = cadDict.Keys.ToList();
-            _cadCurves = T.ConvertGeometry(
+            _cadCurves = ImportGeometryHelpers.ConvertGeometry(
                                                          doc,
                                                          importInstance,
                                                          allCurves,
@@ -101,11 +100,11 @@ using Autodesk.Revit.UI;
             var importDwgInstance = (DB.ImportInstance)importInstance.InternalElement;
 
             var familyDoc = doc.IsFamilyDocument;
-            var imCategory = T.GetCategory(doc, familyDoc);
-            var dwgGraphicsStyle = T.GetStyleForCategory(imCategory, familyDoc);
+            var imCategory = ImportGeometryHelpers.GetCategory(doc, familyDoc);
+            var dwgGraphicsStyle = ImportGeometryHelpers.GetStyleForCategory(imCategory, familyDoc);
 
             var owner = doc.GetElement(importDwgInstance.OwnerViewId) as View;
-            bool isViewSpecific = T.IsViewAllowed(importDwgInstance, owner);
+            bool isViewSpecific = ImportGeometryHelpers.IsViewAllowed(importDwgInstance, owner);
                         
 
             // Model curves need the model transform, so imports owned by a drafting view,
@@ -206,9 +205,9 @@ using Autodesk.Revit.UI;
 
             
             var familyDoc = doc.IsFamilyDocument;
-            var imCategory = T.GetCategory(doc, familyDoc);
+            var imCategory = ImportGeometryHelpers.GetCategory(doc, familyDoc);
 
-            var dwgGraphicsStyle = T.GetStyleForCategory(imCategory, familyDoc);
+            var dwgGraphicsStyle = ImportGeometryHelpers.GetStyleForCategory(imCategory, familyDoc);
 
             // Only the view types listed above can host detail curves, and the check runs before
             // any transaction is opened.
@@ -271,7 +270,7 @@ using Autodesk.Revit.UI;
 
 
             var familyDoc = doc.IsFamilyDocument;
-            var imCategory = T.GetCategory(doc, familyDoc);
+            var imCategory = ImportGeometryHelpers.GetCategory(doc, familyDoc);
 
             var isAnnotation =  imCategory.CategoryType == CategoryType.Annotation;
             var inAnnotationCategory = new string[] {
@@ -280,13 +279,12 @@ using Autodesk.Revit.UI;
                 "OST_SpecialityEquipment"
             }.Any(x => x == ((BuiltInCategory)imCategory.Id.IntegerValue).ToString());
 
-            // The name aside, this flag is true for adaptive families.
-            var isPlacedAnotThree = familyDoc && doc.OwnerFamily.FamilyPlacementType == FamilyPlacementType.Adaptive;
-            var dwgGraphicsStyle = T.GetStyleForCategory(imCategory, familyDoc);
+            var isAdaptive = familyDoc && doc.OwnerFamily.FamilyPlacementType == FamilyPlacementType.Adaptive;
+            var dwgGraphicsStyle = ImportGeometryHelpers.GetStyleForCategory(imCategory, familyDoc);
             // Symbolic curves require a family document that is not an annotation family, not in
             // one of the listed categories and not adaptive. The message is built to name
             // whichever condition failed first.
-            if (!familyDoc  | isAnnotation | inAnnotationCategory | isPlacedAnotThree)
+            if (!familyDoc  | isAnnotation | inAnnotationCategory | isAdaptive)
             {
                 string warn = !familyDoc ? "can be created in a family document." :
                                 isAnnotation ? "in an annotation family. Use DetailCurvesFromCADLayers." :
@@ -330,13 +328,13 @@ using Autodesk.Revit.UI;
         {
             var layerNames = new List<string>();
 
-            var importSubCategories = importInstance.ToRevitElement()
+            var importDwgInstance = importInstance.ToRevitElement()
                 as DB.ImportInstance;
 
 
             // Every subcategory of the import's category is listed, even layers that hold no
             // geometry. LayerNamesInUse filters out the empty ones.
-            foreach (DB.Category sC in importSubCategories.Category.SubCategories)
+            foreach (DB.Category sC in importDwgInstance.Category.SubCategories)
 
             {                
                 var catName = sC.Name;
@@ -359,9 +357,9 @@ using Autodesk.Revit.UI;
 
             // An empty name list is passed so that every layer is considered. Only the layers that
             // come back from geometry collection are returned, which is why this node is slow.
-            List<string> nonEmptyCategories = T.GetLayerNames(importDwgInstance, new List<string>());
+            List<string> nonEmptyCategories = ImportGeometryHelpers.GetLayerNames(importDwgInstance, new List<string>());
 
-            return T.CollectGeometryByStyle(doc, importDwgInstance, nonEmptyCategories, new List<string>()).Keys.ToList();
+            return ImportGeometryHelpers.CollectGeometryByStyle(doc, importDwgInstance, nonEmptyCategories, new List<string>()).Keys.ToList();
         }
         /// <summary>
         /// Takes a file path to a Revit document and returns a report on the CAD imports and links in the specified document.
