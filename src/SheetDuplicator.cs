@@ -56,27 +56,27 @@ internal sealed partial class SheetDuplicator
         return views;
     }
 
-    static View CreateAndWriteNewDupView(Document doc, Dictionary<string, View> v, List<string> logger, ViewType viewType, 
+    static View CreateAndWriteNewDupView(Document doc, Dictionary<string, View> duplicates, List<string> logger, ViewType viewType, 
         Regex rxNumeric, View view, string sheetName, string user, string phaseNumber, ViewDuplicateOption viewDupOption)
     {
         // The key is the view type, a separator and the view name with the duplicate tag stripped.
         // Several tagged copies of one view, on the same or later sheets, map to one key and share
         // one duplicate for this run.
-        var dKey = viewType + ResourceStrings.ResolveString(530477462) + rxNumbDupTag.Replace(view.ViewName, string.Empty);
-        if (v.ContainsKey(dKey))
+        var key = viewType + ResourceStrings.ResolveString(530477462) + rxNumbDupTag.Replace(view.ViewName, string.Empty);
+        if (duplicates.ContainsKey(key))
         {
             // A view already duplicated in this run is reused and not duplicated again.
-            return v[dKey];
+            return duplicates[key];
         }
 
         var dupId = view.Duplicate(viewDupOption);
         var newName = BuildNewViewName(logger, view.ViewName, user, phaseNumber, sheetName, rxNumeric);
-        var aView = UpdateViewName(doc, dupId, newName);
+        var duplicate = UpdateViewName(doc, dupId, newName);
 
         // Registered before returning so later viewports in the same run hit the cache above.
-        v[dKey] = aView;
+        duplicates[key] = duplicate;
 
-        return aView;
+        return duplicate;
     }
 
     static bool ContainsKey(Dictionary<string, Dictionary<string, View>> dict, string viewName, string categoryName)
@@ -99,36 +99,36 @@ internal sealed partial class SheetDuplicator
         return Viewport.CanAddViewToSheet(doc, sheetView.Id, viewToAdd.Id) && viewDependency == ResourceStrings.ResolveString(530477470);
     }
 
-    static ElementId CreateAndDupBaseView(Document doc, Dictionary<string, View> d, Dictionary<string, Dictionary<string, View>> v,
+    static ElementId CreateAndDupBaseView(Document doc, Dictionary<string, View> duplicates, Dictionary<string, Dictionary<string, View>> views,
         List<string> logger, View view, Regex rxNumericTag, ViewDuplicateOption viewDupOption, BuiltInParameter builtInCategoryGroup, 
         string viewTextCategory, string sheetName, string viewDependency, string user, string phaseNumber)
     {   var sep = ResourceStrings.ResolveString(530477462);
         // The dependency text minus the duplicate tag gives the primary view's name. The key is
         // that name prefixed by category and separator.
         var tempViewName = rxNumericTag.Replace(viewDependency, string.Empty);
-        var viewName1 = viewTextCategory + sep + tempViewName;
+        var baseKey = viewTextCategory + sep + tempViewName;
 
         // Once a base view has been duplicated, every later dependent becomes one more dependent
         // of that same copy.
-        if (d.ContainsKey(viewName1))
+        if (duplicates.ContainsKey(baseKey))
         {
-            return d[viewName1].Duplicate(ViewDuplicateOption.AsDependent);
+            return duplicates[baseKey].Duplicate(ViewDuplicateOption.AsDependent);
         }
 
         var oldBaseName = BuildNewViewName(logger, tempViewName, user, phaseNumber, sheetName, rxNumericTag);
         View oView;
         // The primary view is duplicated only when no view with the built name exists in the
         // category. The copy is registered in both caches so it is never duplicated twice.
-        if (!v[viewTextCategory].Keys.Contains(oldBaseName))
+        if (!views[viewTextCategory].Keys.Contains(oldBaseName))
         {
             var oViewId = view.GetPrimaryViewId();
             var dupViewId = ((View)doc.GetElement(oViewId)).Duplicate(viewDupOption);
             oView = UpdateViewName(doc, dupViewId, oldBaseName);
-            v[viewTextCategory][oldBaseName] = oView;
+            views[viewTextCategory][oldBaseName] = oView;
         }
-        else { oView = v[viewTextCategory][oldBaseName];}
+        else { oView = views[viewTextCategory][oldBaseName];}
 
-        d[viewName1] = oView;
+        duplicates[baseKey] = oView;
         return oView.Duplicate(ViewDuplicateOption.AsDependent);
     }
 
@@ -165,9 +165,8 @@ internal sealed partial class SheetDuplicator
                 newViewport.get_Parameter(BuiltInParameter.ELEM_FAMILY_AND_TYPE_PARAM).Set(otitleId);
             }
         }
-        catch (Exception e)
+        catch (Exception)
         {
-            var msg = e.Message;
         }
 
     }
@@ -203,9 +202,9 @@ internal sealed partial class SheetDuplicator
 
     static View UpdateViewName(Document doc, ElementId dupId, string viewName)
     {
-        var av = (View)doc.GetElement(dupId);
-        av.get_Parameter(BuiltInParameter.VIEW_NAME).Set(viewName);
-        return av;
+        var view = (View)doc.GetElement(dupId);
+        view.get_Parameter(BuiltInParameter.VIEW_NAME).Set(viewName);
+        return view;
     }
 
     static void PlaceAnnotationElements(Document doc, Revit.Elements.Element oSheet, View sourceView, View targetView)
@@ -235,7 +234,7 @@ internal sealed partial class SheetDuplicator
         }
     }
 
-    static bool CheckForGroup(View view)
+    static bool IsAssemblyView(View view)
     {
         // Ids of -1 or less mean no assembly instance. A larger id marks an assembly view, which
         // is handled like the types that cannot be dependents.
@@ -269,17 +268,17 @@ internal sealed partial class SheetDuplicator
     /// </summary>
     /// <param name="doc">Source Document.</param>
     /// <param name="oSheets">Original Sheets.</param>
-    /// <param name="switchV">Duplicate Views.</param>
-    /// <param name="switchD">Place Views and Schedules on the new Sheets.</param>
+    /// <param name="run">Duplicate the sheets; when false, nothing is done.</param>
+    /// <param name="duplicateWithViews">Place Views and Schedules on the new Sheets.</param>
     /// <param name="viewDupOption">View duplicate option.</param>
     /// <param name="phaseNumber">Phase Number.</param>
     /// <param name="user">User.</param>
     internal static Dictionary<string, object> DuplicateSheetSet(Document doc, Sheet[] oSheets,
-        bool switchV, bool switchD, ViewDuplicateOption viewDupOption, string phaseNumber, string user)
+        bool run, bool duplicateWithViews, ViewDuplicateOption viewDupOption, string phaseNumber, string user)
     {
         var sheetsOr = ElementConversions.AsListOf<Sheet>(oSheets);
-        // When switchV is false, a message is returned and the document is not touched.
-        if (!switchV)
+        // When run is false, a message is returned and the document is not touched.
+        if (!run)
             return new ResultBuilder(ResourceStrings.ResolveString(530477340), null).ToDict();
 
         // At least one of user or phase must be given, or new names would collide with the
@@ -331,7 +330,7 @@ internal sealed partial class SheetDuplicator
             var oiSheet = ElementConversions.ToRevitElement(osheet);
 
             // Get Title Block Family Symbol
-            var ftb = new FilteredElementCollector(doc, new ElementId(osheet.Id))
+            var titleBlockType = new FilteredElementCollector(doc, new ElementId(osheet.Id))
                 .OfCategory(BuiltInCategory.OST_TitleBlocks).ToElements()
                 .Cast<FamilyInstance>().ToList().FirstOrDefault()?.Symbol;
 
@@ -350,29 +349,29 @@ internal sealed partial class SheetDuplicator
                 continue;
             }
             
-            var viewSheet = ViewSheet.Create(doc, ftb?.Id ?? ElementId.InvalidElementId);
+            var viewSheet = ViewSheet.Create(doc, titleBlockType?.Id ?? ElementId.InvalidElementId);
             viewSheet.get_Parameter(BuiltInParameter.SHEET_NUMBER).Set(sheetName);
 
             checkSheets.Add(sheetName);
             vSheets.Add(viewSheet);
             viewSheet.get_Parameter(BuiltInParameter.SHEET_NAME).Set(oSheetName);
 
-            var rc = RevitServices.Persistence.DocumentManager.Instance.CurrentDBDocument.Application.VersionNumber;
+            var versionNumber = RevitServices.Persistence.DocumentManager.Instance.CurrentDBDocument.Application.VersionNumber;
 
             var nSheet = doc.GetElement(viewSheet.Id) as View;
 
             // Annotation copying is skipped when the running version number equals the resource
             // value.
-            if (!rc.Equals(ResourceStrings.ResolveString(530478001)))
+            if (!versionNumber.Equals(ResourceStrings.ResolveString(530478001)))
             {
                 PlaceAnnotationElements(doc, osheet, (View)oiSheet, nSheet);
             }
-            outElements.Add(Revit.Elements.ElementWrapper.ToDSType((Element)nSheet, true));
+            outElements.Add(Revit.Elements.ElementWrapper.ToDSType(nSheet, true));
             // Regenerates so the new sheet is ready before schedules and viewports are added.
             doc.Regenerate();
 
             // Place Views and Schedules if Boolean true
-            if (!switchD) continue;
+            if (!duplicateWithViews) continue;
             {
                 var ocViewPorts = 
                     new FilteredElementCollector(doc, new ElementId(osheet.Id))
@@ -389,12 +388,12 @@ internal sealed partial class SheetDuplicator
                     var oView = (View)doc.GetElement(oViewport.ViewId);
                     var viewType = oView.ViewType;
                     var viewName = BuildNewViewName(sJournal, oView.ViewName, user, phaseNumber, sheetName, rxNumbDupTag);
-                    var viewCategoryName = GetViewRootName(oView);
+                    var viewDependency = GetViewRootName(oView);
                     var viewTextCategory = GetViewCategoryText(oView, viewType, builtInCategoryGroup);
                     var viewExists = ContainsKey(dViews, viewName, viewTextCategory);
                     // Short-circuits, because CanAddViewToSheet indexes the dictionary and needs
                     // the view to exist.
-                    var viewReady = viewExists && CanAddViewToSheet(doc, nSheet, dViews, viewName, viewCategoryName, viewTextCategory);
+                    var viewReady = viewExists && CanAddViewToSheet(doc, nSheet, dViews, viewName, viewDependency, viewTextCategory);
 
                     // A view that exists but cannot be placed is journaled and its viewport is
                     // skipped.
@@ -412,14 +411,14 @@ internal sealed partial class SheetDuplicator
                         continue;
                     }
 
-                    var viewTemplateViewTypes = new List<ViewType> { ViewType.ThreeD, ViewType.DraftingView, ViewType.Rendering };
+                    var nonDependentViewTypes = new List<ViewType> { ViewType.ThreeD, ViewType.DraftingView, ViewType.Rendering };
                     var viewDuplicateOptionControl = viewDupOption;
-                    var invalidViewDupOpt = viewDupOption == ViewDuplicateOption.AsDependent;
-                    var IsAGrouped = CheckForGroup(oView);
+                    var asDependent = viewDupOption == ViewDuplicateOption.AsDependent;
+                    var isAssemblyView = IsAssemblyView(oView);
 
                     // 3D, drafting, rendering and assembly views fall back to WithDetailing when
                     // AsDependent is requested, and this is journaled.
-                    if ((viewTemplateViewTypes.Contains(viewType) || IsAGrouped) & invalidViewDupOpt)
+                    if ((nonDependentViewTypes.Contains(viewType) || isAssemblyView) & asDependent)
                     {
                         viewDuplicateOptionControl = ViewDuplicateOption.WithDetailing; // These views can't be duplicated as dependent
                         sJournal.Add(string.Concat(ResourceStrings.ResolveString(530478020), viewName, ResourceStrings.ResolveString(530477514), sheetName, ResourceStrings.ResolveString(530477825)));
@@ -439,15 +438,15 @@ internal sealed partial class SheetDuplicator
                         // The requested AsDependent option and the resource dependency value each
                         // take a plain duplicate. Other dependents are duplicated as dependents of
                         // a copied base view.
-                        if (invalidViewDupOpt)
+                        if (asDependent)
                         {
                             dupId = oView.Duplicate(viewDuplicateOptionControl);
                             av = UpdateViewName(doc, dupId, viewName);
-                        } else if (viewCategoryName == ResourceStrings.ResolveString(530477921))
+                        } else if (viewDependency == ResourceStrings.ResolveString(530477921))
                         {
                             dupId = oView.Duplicate(viewDuplicateOptionControl);
                             av = UpdateViewName(doc, dupId, viewName);
-                        } else if (viewCategoryName == ResourceStrings.ResolveString(530477470))
+                        } else if (viewDependency == ResourceStrings.ResolveString(530477470))
                         {
                             av = CreateAndWriteNewDupView(doc, dupViewCompare, sJournal, viewType, rxNumbDupTag, oView, 
                                 sheetName, user, phaseNumber, viewDuplicateOptionControl);
@@ -456,7 +455,7 @@ internal sealed partial class SheetDuplicator
                         {
                             dupId = CreateAndDupBaseView(doc, dupViewCompare, dViews, sJournal, oView,
                                 rxNumbDupTag, viewDuplicateOptionControl, builtInCategoryGroup, 
-                                viewTextCategory, sheetName, viewCategoryName, user, phaseNumber);
+                                viewTextCategory, sheetName, viewDependency, user, phaseNumber);
                             av = UpdateViewName(doc, dupId, viewName);
                         }
                     }
