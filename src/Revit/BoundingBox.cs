@@ -28,14 +28,14 @@ namespace Revit
             var isLegacyVersion = ElementConversions.IsRevitVersionBefore2017(modelDocument);
             // The tolerance is converted from display units into document units before it is
             // passed to the filter.
-            var toleranceRatio = ElementConversions.ConvertToDisplayUnits(modelDocument, tolerance);
+            var internalTolerance = ElementConversions.ConvertToDisplayUnits(modelDocument, tolerance);
 
             var minPoint = boundingBox.MinPoint;
             var maxPoint = boundingBox.MaxPoint;
             // The Dynamo box corners are converted to Revit internal coordinates to build the
             // search outline.
             var outline = new RDB.Outline(minPoint.ToXyz(true), maxPoint.ToXyz(true));
-            var result = FilteredElements.FilterByInside(outline, elements, toleranceRatio, isLegacyVersion);
+            var result = FilteredElements.FilterByInside(outline, elements, internalTolerance, isLegacyVersion);
             // The outline and corner points are released once the filter has returned its result.
             outline.Dispose();
             minPoint.Dispose();
@@ -58,12 +58,12 @@ namespace Revit
 
             var modelDocument = DocumentManager.Instance.CurrentDBDocument;
             var isLegacyVersion = ElementConversions.IsRevitVersionBefore2017(modelDocument);
-            var toleranceRatio = ElementConversions.ConvertToDisplayUnits(modelDocument, tolerance);
+            var internalTolerance = ElementConversions.ConvertToDisplayUnits(modelDocument, tolerance);
 
             var minPoint = boundingBox.MinPoint;
             var maxPoint = boundingBox.MaxPoint;
             var outline = new RDB.Outline(minPoint.ToXyz(true), maxPoint.ToXyz(true));
-            var result = FilteredElements.FilterByIntersection(outline, elements, toleranceRatio, isLegacyVersion);
+            var result = FilteredElements.FilterByIntersection(outline, elements, internalTolerance, isLegacyVersion);
             outline.Dispose();
             minPoint.Dispose();
             maxPoint.Dispose();

@@ -49,7 +49,7 @@ namespace Revit
                 }
                 // Caches filter lookups by key across the candidates of this element, so repeated
                 // link keys do not rebuild filters.
-                var failedSearches = new Dictionary<string,
+                var filterCache = new Dictionary<string,
                     List<RDB.ElementIntersectsFilter>>();
                 var passed = new List<RE.Element>();
                 if (element.GetType() == typeof(LinkElement))
@@ -75,7 +75,7 @@ namespace Revit
                                 elementKeys[i])) continue;
                             if (passTransformed[i])
                             {
-                                IntersectsFilterFactory.PassesCachedFilter(failedSearches, linkElement,
+                                IntersectsFilterFactory.PassesCachedFilter(filterCache, linkElement,
                                     revitElement, dsElement, candidate, elementKeys[i], out passes);
                             }
                             else
@@ -117,7 +117,7 @@ namespace Revit
                             candidate = dsElement.InternalElement;
                             if (passTransformed[j])
                             {
-                                IntersectsFilterFactory.PassesElementFilter(failedSearches, revitElement,
+                                IntersectsFilterFactory.PassesElementFilter(filterCache, revitElement,
                                     dsElement, candidate, elementKeys[j], out passes);
                             }
                             else
@@ -179,7 +179,7 @@ namespace Revit
                         var dsElements = result.GetElements();
                         var passTransformed = result.GetTransformedFlags();
                         var elementKeys = result.GetLinkKeys();
-                        var failedSearches = new Dictionary<string,
+                        var filterCache = new Dictionary<string,
                             RDB.ElementIntersectsSolidFilter>();
                         for (var j = 0; j < dsElements.Count; j++)
                         {
@@ -192,17 +192,17 @@ namespace Revit
                             // the solid.
                             if (!elementSupported || !categorySupported) continue;
                             RE.Element transformedElement = dsElements[j];
-                            bool result2;
+                            bool passes;
                             if (passTransformed[j])
                             {
-                                IntersectsFilterFactory.PassesSolidFilter(failedSearches, solid,
-                                    transformedElement, filter, elementKeys[j], out result2);
+                                IntersectsFilterFactory.PassesSolidFilter(filterCache, solid,
+                                    transformedElement, filter, elementKeys[j], out passes);
                             }
                             else
                             {
-                                result2 = filter.PassesFilter(revitElement);
+                                passes = filter.PassesFilter(revitElement);
                             }
-                            if (result2) passed.Add(transformedElement);
+                            if (passes) passed.Add(transformedElement);
                         }
                     }
                 }
