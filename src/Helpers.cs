@@ -714,10 +714,10 @@ CreateEllipse(Autodesk.Revit.DB.XYZ center, double majorRadius, double minorRadi
    }
 
    internal static void
-AssignCategory(Autodesk.Revit.DB.Category category, Revit.Elements.Element element)
+SetLinePattern(Autodesk.Revit.DB.Category category, Revit.Elements.Element linePattern)
    {
       LoadSupportAssembly().GetType(
           ResourceStrings.ResolveString(530477094))
-          .GetMethod(ResourceStrings.ResolveString(530477128)).Invoke(category, new object[] { category, element.InternalElement.Id });
+          .GetMethod(ResourceStrings.ResolveString(530477128)).Invoke(category, new object[] { category, linePattern.InternalElement.Id });
    }
 }

@@ -79,7 +79,7 @@ namespace Revit
             // Regenerating first makes sure the subcategory list reflects recent changes before
             // names are checked.
             document.Regenerate();
-            var subCategories = document.Settings.Categories;
+            var categories = document.Settings.Categories;
             var parentCategory = document.Settings.Categories[
                 Autodesk.Revit.DB.BuiltInCategory.OST_Lines];
             var nameMap = parentCategory.SubCategories;
@@ -102,7 +102,7 @@ namespace Revit
             if (create)
             {
                 Autodesk.Revit.DB.Category subCategory =
-                    subCategories.NewSubcategory(parentCategory, name);
+                    categories.NewSubcategory(parentCategory, name);
                 // Colour channels go through string parsing. A channel outside 0 to 255 throws.
                 subCategory.LineColor = new Autodesk.Revit.DB.Color(byte.Parse($"{color.Red}"),
                     byte.Parse($"{color.Green}"), byte.Parse($"{color.Blue}"));
@@ -111,7 +111,7 @@ namespace Revit
                 // silently ignored.
                 if (!isLegacyVersion & linePattern != null)
                 {
-                    ReflectionFactory.AssignCategory(subCategory, linePattern);
+                    ReflectionFactory.SetLinePattern(subCategory, linePattern);
                 }
                 graphicStyleDSType =
                     subCategory.GetGraphicsStyle(styleType).ToDSType(false);
