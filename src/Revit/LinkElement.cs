@@ -19,13 +19,13 @@ namespace Revit
         private readonly string _linkName;
         private readonly RDB.Element _element;
         private readonly int _linkInstanceId;
-        private readonly RE.Element _elementRevitAPI;
+        private readonly RE.Element _dsElement;
 
         private LinkElement(
             RDB.Transform totalTransform,
             RDB.Element element,
             RDB.BoundingBoxXYZ linkBounds,
-            int linkInstanceID,
+            int linkInstanceId,
             string linkName,
             bool isTransformed,
             bool isLegacyVersion
@@ -37,8 +37,8 @@ namespace Revit
             InternalElementId = InternalElement.Id;
             InternalUniqueId = InternalElement.UniqueId;
             _linkName = linkName;
-            _elementRevitAPI = element.ToDSType(true);
-            _linkInstanceId = linkInstanceID;
+            _dsElement = element.ToDSType(true);
+            _linkInstanceId = linkInstanceId;
             _totalTransform = totalTransform;
             _isTransformed = isTransformed;
             var outline = OutlineUtils.ToOutline(linkBounds);
@@ -67,7 +67,7 @@ namespace Revit
         public int LinkInstanceId => _linkInstanceId;
 
         /// <summary>The element in the linked document as a Dynamo element.</summary>
-        public RE.Element Element => _elementRevitAPI;
+        public RE.Element Element => _dsElement;
 
         /// <summary>Total transform of the link instance.</summary>
         public Autodesk.DesignScript.Geometry.CoordinateSystem TotalTransform =>
@@ -122,18 +122,18 @@ namespace Revit
             var categoryElements = new List<LinkElement>();
             foreach (var element in linkedElements)
             {
-                var outline = element.get_BoundingBox(null);
+                var bounds = element.get_BoundingBox(null);
                 try
                 {
                     var dsElement = new LinkElement(totalTransform, element,
-                        outline, linkInstanceId, linkName, transformed, isLegacyVersion);
+                        bounds, linkInstanceId, linkName, transformed, isLegacyVersion);
                     categoryElements.Add(dsElement);
                 }
                 finally
                 {
                     // The linked bounding box is disposed even if construction throws. The
                     // constructor has already copied it into an outline.
-                    outline?.Dispose();
+                    bounds?.Dispose();
                 }
             }
             return categoryElements;
