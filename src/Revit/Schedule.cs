@@ -24,22 +24,14 @@ namespace Revit
 
     internal Schedule()
     {
-      System.Collections.Generic.List<System.Collections.Generic.List<string>>
-        newRows = new
-          System.Collections.Generic.List<System.Collections.Generic.List<string>>();
+      rows = new
+        System.Collections.Generic.List<System.Collections.Generic.List<string>>();
 
-      System.Collections.Generic.List<string> newHeadings =
-        new System.Collections.Generic.List<string>();
+      headings = new System.Collections.Generic.List<string>();
 
-      System.Collections.Generic.List<string> newFootings =
-        new System.Collections.Generic.List<string>();
+      footings = new System.Collections.Generic.List<string>();
 
-      {
-        rows = newRows;
-        headings = newHeadings;
-        footings = newFootings;
-        lastColumn = 0;
-      }
+      lastColumn = 0;
     }
 
     internal System.Collections.Generic.List<string> GetHeadings()
@@ -154,8 +146,7 @@ namespace Revit
             try
             {
               rowData.Add
-                (((Autodesk.Revit.DB.TableView)
-                  panelView).GetCellText
+                (panelView.GetCellText
                     (sectionType,
                       row,
                       column));
@@ -204,8 +195,7 @@ namespace Revit
           columnCount; column++)
         {
           rowData.Add
-            (((Autodesk.Revit.DB.TableView)
-              viewSchedule).GetCellText
+            (viewSchedule.GetCellText
                 (Autodesk.Revit.DB.SectionType.Body,
                   row, column));
         }
