@@ -47,9 +47,9 @@ namespace Revit
       var schedule = scheduleData.GetView() as
         Autodesk.Revit.DB.ViewSchedule;
 
-      ScheduleDefinition sd = schedule.Definition;
+      ScheduleDefinition definition = schedule.Definition;
       Autodesk.Revit.DB.Category category = Autodesk.Revit.DB.Category.GetCategory
-        (dbDocument, sd.CategoryId);
+        (dbDocument, definition.CategoryId);
 
       // The category check compares display names against a resolved string, so it depends on the
       // name text rather than a category id.
@@ -63,13 +63,13 @@ namespace Revit
       List<string> sheetNumbers;
       List<Revit.Elements.Element> sheetList;
 
-      int i, c = sd.GetFieldCount();
+      int i, fieldCount = definition.GetFieldCount();
       int idxSheetNumber = -1;
-      for (i = 0; i < c; i++)
+      for (i = 0; i < fieldCount; i++)
       {
         // Only the first field whose name matches is used. If none matches, the method throws
         // below.
-        if (sd.GetField(i).GetName() == ResourceStrings.ResolveString(530474559))
+        if (definition.GetField(i).GetName() == ResourceStrings.ResolveString(530474559))
         {
           idxSheetNumber = i;
           break;
@@ -82,7 +82,7 @@ namespace Revit
           schedule.GetTableData().GetSectionData(SectionType.Body);
 
         int rows = sectionData.NumberOfRows;
-        bool showHeaders = sd.ShowHeaders;
+        bool showHeaders = definition.ShowHeaders;
         sheetNumbers = new List<string>();
         // With headers shown, the first two body rows are skipped as heading rows. For example, 10
         // rows give sheet numbers from rows 2 to 9.
@@ -92,8 +92,7 @@ namespace Revit
             (SectionType.Body, i, idxSheetNumber));
         }
 
-        var fec = new FilteredElementCollector(dbDocument);
-        List<ViewSheet> sheets = fec.OfClass(typeof(ViewSheet)).Cast<ViewSheet>().ToList();
+        List<ViewSheet> sheets = new FilteredElementCollector(dbDocument).OfClass(typeof(ViewSheet)).Cast<ViewSheet>().ToList();
         sheetList = new List<Revit.Elements.Element>();
         foreach (ViewSheet vs in sheets)
         {
@@ -138,17 +137,11 @@ namespace Revit
           .ToList
             ());
 
-      BuiltInParameter _sheetNumber =
-        BuiltInParameter.SHEET_NUMBER;
-
-      BuiltInParameter _sheetName =
-        BuiltInParameter.SHEET_NAME;
-
       // Every parameter change below happens inside one transaction, which closes at
       // TransactionTaskDone.
       TransactionManager.Instance.EnsureInTransaction(dbDocument);
 
-      List<ViewSheet> v_sheets = ElementConversions.ToRDelements(sheets)
+      List<ViewSheet> viewSheets = ElementConversions.ToRDelements(sheets)
         .Cast<ViewSheet>()
         .ToList();
 
@@ -162,7 +155,7 @@ namespace Revit
         !(names == null |
           names.Count == 1 & names[0] == string.Empty);
 
-      List<string> sheetNumbers = ElementConversions.GetSheetNumbers(v_sheets);
+      List<string> sheetNumbers = ElementConversions.GetSheetNumbers(viewSheets);
 
       // if value provided, modify the element
       if (hasNumbers)
@@ -182,14 +175,14 @@ namespace Revit
 
         // Each sheet first gets its element id as a temporary number. This way, swapping numbers
         // within the set never collides with a number another sheet in the set still holds.
-        List<string> vsn = new List<string>();
-        for (int i = 0; i < v_sheets.Count; i++)
-          vsn.Add(v_sheets[i].Id.ToString());
+        List<string> temporaryNumbers = new List<string>();
+        for (int i = 0; i < viewSheets.Count; i++)
+          temporaryNumbers.Add(viewSheets[i].Id.ToString());
 
-        ElementConversions.SetSheetParameterValues(v_sheets, vsn, _sheetNumber);
+        ElementConversions.SetSheetParameterValues(viewSheets, temporaryNumbers, BuiltInParameter.SHEET_NUMBER);
 
         // change the sheet numbers last
-        ElementConversions.SetSheetParameterValues(v_sheets, numbers, _sheetNumber);
+        ElementConversions.SetSheetParameterValues(viewSheets, numbers, BuiltInParameter.SHEET_NUMBER);
       }
 
       // if value provided, modify the element
@@ -198,7 +191,7 @@ namespace Revit
         // Names are padded to the sheet count before being written, so a shorter names list does
         // not misalign with the sheets.
         ElementConversions.PadListToLength(sheets.Count, names);
-        ElementConversions.SetSheetParameterValues(v_sheets, names, _sheetName);
+        ElementConversions.SetSheetParameterValues(viewSheets, names, BuiltInParameter.SHEET_NAME);
       }
 
       TransactionManager.Instance.TransactionTaskDone();
