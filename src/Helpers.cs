@@ -47,8 +47,8 @@ internal sealed class Pair<T0, T1>
    public override string ToString()
    {
       return string.Format(null, ResourceStrings.ResolveString(530478208), new object[]{
-            ((object)this.first)?.ToString(),
-            ((object)this.second)?.ToString()
+            this.first?.ToString(),
+            this.second?.ToString()
         });
    }
 }
@@ -85,9 +85,9 @@ internal sealed class OutlineUtils
 
 internal sealed class GeometryMath
 {
-   private static readonly Autodesk.Revit.DB.XYZ UnitX = new Autodesk.Revit.DB.XYZ(1.0, 0.0, 0.0);
-   private static readonly Autodesk.Revit.DB.XYZ UnitY = new Autodesk.Revit.DB.XYZ(0.0, 1.0, 0.0);
-   private static readonly Autodesk.Revit.DB.XYZ UnitZ = new Autodesk.Revit.DB.XYZ(0.0, 0.0, 1.0);
+   private static readonly Autodesk.Revit.DB.XYZ UnitX = Autodesk.Revit.DB.XYZ.BasisX;
+   private static readonly Autodesk.Revit.DB.XYZ UnitY = Autodesk.Revit.DB.XYZ.BasisY;
+   private static readonly Autodesk.Revit.DB.XYZ UnitZ = Autodesk.Revit.DB.XYZ.BasisZ;
    private static readonly Autodesk.Revit.DB.XYZ ZeroPoint = Autodesk.Revit.DB.XYZ.Zero;
 
    internal static Autodesk.Revit.DB.XYZ[] GetBoundsCorners(
@@ -179,7 +179,7 @@ internal sealed class GeometryMath
 
       double flipAngle = hasReflection ? 180.0 : 0.0;
 
-      double angle = UnitX.AngleTo(basisX) - 0.017453292519943295 * flipAngle;
+      double angle = UnitX.AngleTo(basisX) - Math.PI / 180.0 * flipAngle;
       double sign = GetSignFactor(roundedX, roundedY, hasReflection, direction * -2 + 1);
 
       Autodesk.Revit.DB.Transform rotation = Autodesk.Revit.DB.Transform.CreateRotation(UnitZ, sign * angle);
@@ -265,7 +265,7 @@ internal sealed class FilteredElements
          bool isLink = element.GetType() == typeof(Revit.LinkElement);
          if (isLink)
          {
-            Revit.LinkElement link = (Revit.LinkElement)(object)element;
+            Revit.LinkElement link = (Revit.LinkElement)element;
             linkName = link.GetLinkName();
             isTransformed = link.IsTransformed();
             if (!linkFilters.ContainsKey(linkName))
@@ -314,7 +314,7 @@ internal sealed class FilteredElements
          bool isLink = element.GetType() == typeof(Revit.LinkElement);
          if (isLink)
          {
-            Revit.LinkElement link = (Revit.LinkElement)(object)element;
+            Revit.LinkElement link = (Revit.LinkElement)element;
             linkName = link.GetLinkName();
             isTransformed = link.IsTransformed();
             if (!linkFilters.ContainsKey(linkName))
